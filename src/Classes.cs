@@ -66,6 +66,10 @@ public class Classes
             ERROR_LocalDataBase,
             ERROR_Result,
             ERROR_UnKnowenResult,
+            NotSelected,
+            UN_STABLE,
+            ERROR_Time,
+            ERROR_Connection,
         }
         public void SetWithParams(Classes.Result R)
         {

@@ -59,7 +59,7 @@ public class ENTree : MonoBehaviour
 
                         for (int i = 0; i < res.obj.Count; i++)
                         {
-                            NEN.instance.SelectedTree.nodes.Add(new Classes.Node(res.obj[i]));
+                            NEN.instance.SelectedTree.nodes.Add(new Classes.Node((JSONObject)res.obj[i]));
                         }
                        
 
@@ -99,7 +99,7 @@ public class ENTree : MonoBehaviour
                         NEN.instance.SelectedTree.galleres.Clear();
                         for (int i = 0; i < res.obj.Count; i++)
                         {
-                            NEN.instance.SelectedTree.galleres.Add(new Classes.Gallery(res.obj[i]));
+                            NEN.instance.SelectedTree.galleres.Add(new Classes.Gallery((JSONObject)res.obj[i]));
                         }
                         PlayerPrefs.SetInt("SavedTree",NEN.instance.SelectedTree.Id);
                         NEN.instance.LoadLevel("Manager");

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
-using Classes;
+using static Classes;
 
 #if UNITY_ANDROID && !UNITY_EDITOR
 using UnityEngine.XR;

@@ -25,9 +25,9 @@ public class NLogin : MonoBehaviour
             Task.Toast("شمارتو درست وارد نکردی!");
             return;
         }
-        // Normalises to a leading 0: "+98..." becomes "0...", and a number not starting with 0
-        // gets one prepended.
-        Phone.text = Phone.text.Replace("+98", "0");
+        // Normalises to English digits and a leading 0: "+98..." becomes "0...", and a number not
+        // starting with 0 gets one prepended.
+        Phone.text = Task.changePersianNumbersToEnglish(Phone.text).Replace("+98", "0");
         Phone.text = Phone.text.Substring(0, 1).Equals("0") ? Phone.text : "0" + Phone.text;
 
         // Loading doubles as a busy flag so only one request runs at a time; jobs turns it off
