@@ -35,6 +35,7 @@ namespace UnityEngine
         }
 
         static GameObject Find(string path) => GameObject.Find(path) ?? throw new ArgumentException("no object " + path);
+        static GameObject Shown(string path) => Find(path) is var g && g.activeInHierarchy ? g : throw new ArgumentException(path + " is not shown");
 
         public static void Execute(string line)
         {
@@ -45,12 +46,12 @@ namespace UnityEngine
                 switch (words[0])
                 {
                     case "tap":
-                        Input.Press(Find(words[1]));
+                        Input.Press(Shown(words[1]));
                         Player.Frame();
                         Input.Lift();
                         break;
                     case "drag":
-                        var from = Find(words[1]);
+                        var from = Shown(words[1]);
                         var start = Camera.main.WorldToScreenPoint(from.transform.position);
                         var end = Camera.main.WorldToScreenPoint(Find(words[2]).transform.position);
                         Input.Press(from);

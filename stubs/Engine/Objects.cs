@@ -59,7 +59,7 @@ namespace UnityEngine
             using (Player.Suspend())
             {
                 copy = CopyTree(source, map, pairs);
-                foreach (var (from, to) in pairs) CopyFields(from, to, map);
+                foreach (var (from, to) in pairs) { CopyFields(from, to, map); FillNulls(to); }
                 copy.name = source.name + "(Clone)";
                 copy.transform.SetParent(parent, false);
             }
@@ -98,6 +98,20 @@ namespace UnityEngine
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (Serialized(f) && SerializableType(f.FieldType))
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
+        }
+
+        /// <summary>As Unity's loading does: a null serialized string is "", a list or class new.</summary>
+        internal static void FillNulls(object target)
+        {
+            for (var type = target.GetType(); type != null && type != typeof(Object); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!Serialized(f) || !SerializableType(f.FieldType) || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsValueType) continue;
+                    var value = f.GetValue(target);
+                    if (value == null)
+                        f.SetValue(target, value = f.FieldType == typeof(string) ? "" : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType, true));
+                    if (!(value is string) && !(value is IList)) FillNulls(value);
+                }
         }
 
         static object CopyValue(object value, Dictionary<object, object> map)
@@ -199,7 +213,7 @@ namespace UnityEngine
         /// <summary>A path from a root ("a/b/c"), inactive objects included; active roots first.</summary>
         public static GameObject Find(string path)
         {
-            var parts = path.Trim('/').Split(new[] { '/' }, 2);
+            var parts = path.Split(new[] { '/' }, 2);
             foreach (var root in Player.objects.Where(g => g.transform.parent == null && g.name == parts[0]).OrderBy(g => !g.activeSelf))
             {
                 var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);

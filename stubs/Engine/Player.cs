@@ -105,6 +105,7 @@ namespace UnityEngine
             level = scenes.Keys.First(k => k.Equals(name, StringComparison.OrdinalIgnoreCase));
             var before = objects.ToList();
             using (Suspend()) build();
+            foreach (var c in objects.Except(before).SelectMany(g => g.components)) Object.FillNulls(c);
             foreach (var g in objects.Except(before).Where(g => g.transform.parent == null).ToArray()) Awaken(g);
         }
 
