@@ -52,11 +52,11 @@ namespace UnityEngine
                         break;
                     case "drag":
                         var from = Shown(words[1]);
-                        var start = Camera.main.WorldToScreenPoint(from.transform.position);
-                        var end = Camera.main.WorldToScreenPoint(Find(words[2]).transform.position);
+                        var to = Find(words[2]).transform;
+                        var start = from.transform.position;
                         Input.Press(from);
                         Player.Frame();
-                        for (int i = 1; i <= 5; i++) { Input.MoveTo(Vector3.Lerp(start, end, i / 5f)); Player.Frame(); }
+                        for (int i = 1; i <= 5; i++) { Input.MoveTo(Camera.main.WorldToScreenPoint(Vector3.Lerp(start, to.position, i / 5f))); Player.Frame(); }
                         Input.Lift();
                         break;
                     case "touch":
