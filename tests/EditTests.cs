@@ -1,0 +1,139 @@
+using UnityEngine;
+using Xunit;
+
+public class EditTests
+{
+    [Fact]
+    public void AddAPersonAloneOrAsAChild()
+    {
+        using var app = Family.Open();
+        app.Run("Manager ENManager.Add", "\"/Logo/Edit/Name\" InputField.text ab", "tap /Logo/done");
+        Assert.True(app.Shows("نام برای فرد انتخاب کنید!"));
+        app.Run("\"/Logo/Edit/Name\" InputField.text Hasan", "tap /Logo/done");
+        Assert.Equal(1L, app.Sql("SELECT count(*) FROM NodeTbl WHERE Name = 'Hasan' AND ParentId = 0"));
+        app.Run("tap Root/Ali", "tap Root/Ali/Logo/add", "\"Root/Ali//Logo/Edit/Name\" InputField.text Omid", "tap Root/Ali//Logo/done");
+        Assert.Equal(3L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Name = 'Omid'"));
+        Assert.Equal(new Vector3(2, -4, 0), GameObject.Find("Root/Ali/Omid").transform.position);
+    }
+
+    [Fact]
+    public void SaveSendsOnlyWhatChanged()
+    {
+        using var app = Family.Open();
+        app.Sql("UPDATE NodeTbl SET Name = 'Changed elsewhere' WHERE Id = 5");
+        var mina = Family.Node("Mina");
+        mina.node.Description = "it's me";
+        mina.node.Death = 1;
+        app.Run("tap Mina", "Mina NodeManager.UpdateNode");
+        Assert.Equal("Changed elsewhere|it's me|1", app.Sql("SELECT Name || '|' || Description || '|' || Death FROM NodeTbl WHERE Id = 5"));
+        Assert.True(GameObject.Find("Changed elsewhere/Logo/ring1/Death").activeSelf);
+    }
+
+    [Fact]
+    public void LinkAndUnlinkAParent()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root/Ali/Reza", "drag Root/Ali/Reza/Logo/cut Mina");
+        Assert.Equal(3L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
+        app.Run("drag Root/Ali/Reza/Logo/cut Root");
+        Assert.True(GameObject.Find("Root/Reza/Logo/done").activeSelf);
+        app.Run("tap Root/Reza/Logo/done");
+        Assert.Equal(1L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
+        app.Run("tap Root/Reza/Logo/cut");
+        Assert.Equal(0L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
+        Assert.NotNull(GameObject.Find("Reza"));
+    }
+
+    [Fact]
+    public void MarryByTheRulesAndDivorce()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root/Ali", "tap Root/Ali/Logo/wedding");
+        Assert.True(app.Shows("باید انگشت خود را روی حلقه بکشید"));
+        app.Run("drag Root/Ali/Logo/wedding Root/Ali/Reza");
+        Assert.True(app.Shows("اصلا این کار شدنیه؟"));
+        app.Run("drag Root/Ali/Logo/wedding Mina", "tap Root/Ali/Logo/done");
+        Assert.Equal(5L, app.Sql("SELECT PartnerId FROM NodeTbl WHERE Id = 3"));
+        Assert.Equal(80, Family.Node("Ali").GetComponentsInChildren<LineRenderer>()[1].positionCount);
+        app.Run("tap Root/Ali/Logo/wedding");
+        Assert.Equal(0L, app.Sql("SELECT PartnerId FROM NodeTbl WHERE Id = 3"));
+    }
+
+    [Fact]
+    public void MakeAndUnmakeAnEditor()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root/Ali", "tap Root/Ali/Logo/roll");
+        Assert.Equal(1L, app.Sql("SELECT Roll FROM NodeTbl WHERE Id = 3"));
+        app.Run("tap Root/Ali/Logo/roll");
+        Assert.Equal(-1L, app.Sql("SELECT Roll FROM NodeTbl WHERE Id = 3"));
+    }
+
+    [Fact]
+    public void RemoveOnlyWithoutChildren()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root/Ali", "Root/Ali NodeManager.Remove");
+        Assert.True(app.Shows("فرزند دارد!"));
+        Assert.Equal(1L, app.Sql("SELECT NodeActive FROM NodeTbl WHERE Id = 3"));
+        app.Run("tap Root/Ali/Reza", "tap Root/Ali/Reza/Logo/remove");
+        Assert.Equal(0L, app.Sql("SELECT NodeActive FROM NodeTbl WHERE Id = 4"));
+        Assert.Null(GameObject.Find("Root/Ali/Reza"));
+    }
+
+    [Fact]
+    public void SortLaysChildrenInARow()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root", "tap Root/Logo/sort");
+        Assert.Equal(-2, Family.Node("Sara").transform.position.y);
+        Assert.Equal(-2, Family.Node("Ali").transform.position.y);
+        Assert.Equal(2, System.Math.Abs(Family.Node("Sara").transform.position.x - Family.Node("Ali").transform.position.x));
+    }
+
+    [Fact]
+    public void FoldAndUnfoldABranch()
+    {
+        using var app = Family.Open();
+        app.Run("Root/Ali NodeManager.Close true");
+        Assert.False(GameObject.Find("Root/Ali/Reza/Logo").activeSelf);
+        Assert.True(Family.Node("Reza").hidden);
+        app.Run("tap Root/Ali/Logo/childs");
+        Assert.True(GameObject.Find("Root/Ali/Reza/Logo").activeSelf);
+        app.Run("Root NodeManager.Close false", "Manager ENManager.Find");
+        Assert.False(Family.Node("Sara").hidden);
+        Assert.True(Family.Node("Reza").hidden);
+        app.Run("Root/Ali NodeManager.JustOpen");
+        Assert.False(Family.Node("Reza").hidden);
+    }
+
+    [Fact]
+    public void ProfileShowsThePerson()
+    {
+        using var app = Family.Open();
+        app.Run("tap Root/Sara", "tap Root/Sara/Logo/details");
+        Assert.Equal("Sara", App.Get<UnityEngine.UI.InputField>("UI/Profile(Clone)/Name").text);
+        Assert.Equal("09121234567", App.Get<UnityEngine.UI.InputField>("UI/Profile(Clone)/Phone").text);
+    }
+
+    [Fact]
+    public void DragMovesPeopleOnceHintFiveIsDone()
+    {
+        using var app = Family.Open();
+        app.Run("drag Mina Root", "tap Mina/Logo/done");
+        Assert.Equal("0.0|0.0", app.Sql("SELECT X || '|' || Y FROM NodeTbl WHERE Id = 5"));
+    }
+
+    [Fact]
+    public void PanAndPinchUnlessBlocked()
+    {
+        using var app = Family.Open();
+        app.Run("touch 240 400", "touch 340 400", "touch");
+        Assert.Equal(-1.25f, Camera.main.transform.position.x, 3);
+        app.Run("touch 200 400 280 400", "touch 150 400 330 400", "touch");
+        Assert.True(Camera.main.orthographicSize < 4);
+        app.Run("\"Main Camera\" CameraManager.cancelcrop false", "touch 240 400", "touch 340 400", "touch");
+        Assert.Equal(-1.25f, Camera.main.transform.position.x, 3);
+        Assert.True(GameObject.Find("UI/Block").activeSelf);
+    }
+}
