@@ -247,6 +247,8 @@ public class Classes
         public int Active = 1;
         public float W=1;
         public JSONObject Mentions = new JSONObject();
+        // getJson writes the mentions as text under "Mention", the name that setIn reads back.
+        [JsonProperty("Mention")] string MentionText => Mentions.ToString();
         public List<int> mens = new List<int>();
         public float X;
         public float Y;
