@@ -87,6 +87,7 @@ public class ENManager : MonoBehaviour
             if (preNodes[i].UserId > 0)
                 c++;
         }
+        UserCount = c;
         users_text.newText = c + " کاربر متصل شده ";
         
     }

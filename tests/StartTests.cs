@@ -39,10 +39,12 @@ public class StartTests
         Assert.Equal("09121234567", App.Get<UnityEngine.UI.InputField>("LoginPop/Phone").text);
         Assert.True(GameObject.Find("LoginPop/CodeBox").activeSelf);
         Assert.True(GameObject.Find("LoginPop/Refresh").activeSelf);
+        app.Run("LoginPop/Phone InputField.text 9121234567", "LoginPop NLogin.Login");
+        Assert.Equal("09121234567", App.Get<UnityEngine.UI.InputField>("LoginPop/Phone").text);
         app.Run("LoginPop/CodeBox/Code InputField.text 1", "LoginPop NLogin.Login");
         Assert.True(app.Shows("کد وارد شده درست نیست!"));
         Assert.Equal("", PlayerPrefs.GetString("User"));
-        var code = app.SignIn("۹۱۲۱۲۳۴۵۶۷");
+        var code = app.SignIn("۰۹۱۲۱۲۳۴۵۶۷");
         Assert.Contains("\"Pass\":\"" + code + "\"", PlayerPrefs.GetString("User"));
         Assert.Equal("Tree", Application.loadedLevelName);
     }

@@ -1,0 +1,130 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class RuleTests
+{
+    [Theory]
+    [InlineData("09121234567", true)]
+    [InlineData("+989121234567", true)]
+    [InlineData("9121234567", true)]
+    [InlineData("۰۹۱۲۱۲۳۴۵۶۷", true)]
+    [InlineData("0912123456", false)]
+    [InlineData("08121234567", false)]
+    [InlineData("0912123456a", false)]
+    [InlineData(null, false)]
+    public void PhoneCheck(string phone, bool valid) => Assert.Equal(valid, Task.IsPhoneValid(phone));
+
+    [Fact]
+    public void DigitsAndText()
+    {
+        Assert.Equal("0123-456", Task.changePersianNumbersToEnglish("۰۱۲۳-٤٥٦"));
+        Assert.False(Task.IsTextValid(null));
+        Assert.False(Task.IsTextValid(" "));
+        Assert.False(Task.IsTextValid("null"));
+        Assert.True(Task.IsTextValid("a"));
+    }
+
+    [Fact]
+    public void ParsingTreesPeopleAndPhotos()
+    {
+        var tree = new Classes.Tree(new JSONObject("{\"MainFamily\":\"Rad\",\"Family\":\"old\",\"Image\":\" a\\\\/b.png \"}"));
+        Assert.Equal(("Rad", "a/b.png"), (tree.Family, tree.Logo));
+        Assert.Equal("old", new Classes.Tree(new JSONObject("{\"MainFamily\":\"\",\"Family\":\"old\"}")).Family);
+        var holder = new Classes.Node(new JSONObject("{\"Id\":\"4\",\"UserId\":null,\"Roll\":2,\"Name\":\"جد بزرگ\",\"X\":\"1.5\"}"));
+        Assert.Equal((4, -1, true, 1.5f), (holder.Id, holder.Roll, holder.block, holder.X));
+        var user = new Classes.Node(new JSONObject("{\"UserId\":3,\"Roll\":\"1\",\"Name\":\"Ali\"}"));
+        Assert.Equal((1, false), (user.Roll, user.block));
+        var photo = new Classes.Gallery(new JSONObject("{\"W\":0.2,\"Mention\":\"[4,7]\"}"));
+        Assert.Equal(0.5f, photo.W);
+        Assert.Equal(new[] { 4, 7 }, photo.mens);
+        Assert.Equal(0.5f, new Classes.Gallery(new JSONObject("{\"Mention\":\"\"}")).W);
+        var copy = new Classes.Gallery();
+        copy.setIn(photo.getJson());
+        Assert.Equal("[4,7]", copy.Mentions.ToString());
+    }
+
+    [Fact]
+    public void PartnerRulesRefuseAParentOrAMarriedOne()
+    {
+        using var app = Family.Open("INSERT INTO NodeTbl (TreeId, Name, ParentId, X) VALUES (1, 'Omid', 1, 4);");
+        app.Run("tap Root/Ali/Reza", "drag Root/Ali/Reza/Logo/wedding Root/Ali");
+        Assert.True(app.Shows("اصلا این کار شدنیه؟"));
+        app.Run("tap Root/Ali", "drag Root/Ali/Logo/wedding Mina", "tap Root/Ali/Logo/done", "tap Root/Omid", "drag Root/Omid/Logo/wedding Mina");
+        Assert.Equal(0, Family.Node("Omid").node.PartnerId);
+        Assert.Equal(3, Family.Node("Mina").node.PartnerId);
+    }
+
+    static T Text<T>(string text, System.Action<T> set) where T : Component
+    {
+        var g = new GameObject("text");
+        if (typeof(T) == typeof(TextView)) { g.AddComponent<MeshRenderer>(); g.AddComponent<TextMesh>(); }
+        else g.AddComponent<Text>();
+        var view = g.AddComponent<T>();
+        set(view);
+        Player.Frame();
+        return view;
+    }
+
+    [Fact]
+    public void TextViewLayout()
+    {
+        Assert.Equal("Hello ... ", Text<TextView>("", v => { v.newText = "Hello world"; v.LineCount = 5; v.English = true; }).GetComponent<TextMesh>().text);
+        Assert.Equal("\uFEE1\uFEFC\uFEB3 2", Text<TextView>("", v => v.newText = "2 سلام").GetComponent<TextMesh>().text);
+        Assert.Equal("aaa bbb\nccc ddd", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.LineCount = 7; v.newText = "aaa bbb ccc ddd"; }).GetComponent<TextMesh>().text);
+        Assert.Equal("a\n... b", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.Line = 2; v.newText = "a|b|c"; v.breaking = "|"; }).GetComponent<TextMesh>().text);
+        var view = Text<TextView>("", v => { v.newText = "first"; v.shadow = true; });
+        var shadow = new GameObject("shadow");
+        shadow.transform.parent = view.transform;
+        shadow.AddComponent<MeshRenderer>();
+        shadow.AddComponent<TextMesh>();
+        shadow.AddComponent<TextView>();
+        view.setText("");
+        Player.Frame();
+        Player.Frame();
+        Assert.Equal("first", shadow.GetComponent<TextMesh>().text);
+        Player.Reset();
+    }
+
+    [Fact]
+    public void TextViewUILayout()
+    {
+        var source = new GameObject("source").AddComponent<Text>();
+        source.text = "abc def";
+        var like = Text<TextView_UI>("", v => v.English = true);
+        var view = Text<TextView_UI>("", v => { v.target = source; v.English = true; v.type = TextView_UI.TextType.Unlimited; v.AllCount = 3; v.text_likes.Add(like); });
+        Player.Frame();
+        Assert.Equal("abc\ndef", view.GetComponent<Text>().text);
+        Assert.Equal("abc def", like.GetComponent<Text>().text);
+        Assert.Equal("آ", Text<TextView_UI>("", v => { v.English = true; v.newText = "ﺃ"; }).GetComponent<Text>().text);
+        view.target = null;
+        view.setText("");
+        Player.Frame();
+        Assert.Equal("", view.GetComponent<Text>().text);
+        Player.Reset();
+    }
+
+    [Fact]
+    public void PicassoKeepsALocalCopy()
+    {
+        using var app = new App(start: false);
+        Application.persistentDataPath = app.Dir;
+        var source = Path.Combine(app.Dir, "source");
+        Directory.CreateDirectory(source);
+        File.WriteAllBytes(Path.Combine(source, "face.png"), new Texture2D(3, 5).EncodeToPNG());
+        var context = new GameObject("context").AddComponent<NodeEdit>();
+        var raw = context.gameObject.AddComponent<RawImage>();
+        new Picasso().Load(context, raw, Path.Combine(source, "face.png"));
+        Player.RunToRest();
+        Assert.Equal(5, raw.texture.height);
+        Assert.True(File.Exists(Path.Combine(app.Dir, "face.png")));
+        Directory.Delete(source, true);
+        var renderer = new GameObject("renderer").AddComponent<MeshRenderer>();
+        bool loaded = false;
+        new Picasso().Load(context, renderer.gameObject, "http://127.0.0.1:9/pictures/face.png", ok => loaded = ok);
+        Player.RunToRest();
+        Assert.True(loaded);
+        Assert.Equal(3, renderer.material.mainTexture.width);
+    }
+}
