@@ -191,7 +191,12 @@ public class NodeManager : MonoBehaviour {
                         }
                         else
                         {
+                            if (node.parent)
+                            {
+                                node.parent.node.nodes.Remove(node);
+                            }
                             node.parent = closestRessource.GetComponent<NodeManager>();
+                            node.parent.node.nodes.Add(node);
                             node.ParentId = node.parent.node.Id;
                             transform.parent = node.parent.transform;
                             HintSystem.instance.Done(4);

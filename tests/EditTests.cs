@@ -37,8 +37,9 @@ public class EditTests
         Assert.Equal(3L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
         app.Run("drag Root/Ali/Reza/Logo/cut Root");
         Assert.True(GameObject.Find("Root/Reza/Logo/done").activeSelf);
-        app.Run("tap Root/Reza/Logo/done");
+        app.Run("tap Root/Reza/Logo/done", "Root/Ali NodeManager.Remove");
         Assert.Equal(1L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
+        Assert.Equal(0L, app.Sql("SELECT NodeActive FROM NodeTbl WHERE Id = 3"));
         app.Run("tap Root/Reza/Logo/cut");
         Assert.Equal(0L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
         Assert.NotNull(GameObject.Find("Reza"));

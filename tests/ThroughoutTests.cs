@@ -16,6 +16,9 @@ public class ThroughoutTests
         Assert.Equal("45 نفر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/Node").newText);
         app.Run("Manager ENManager.AddGroup", "Manager ENManager.AddChat");
         Assert.Equal("48 کاربر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/User").newText);
+        app.Run("Manager ENManager.Share");
+        Assert.Contains("startActivity(android.content.Intent {", app.Output);
+        Assert.Equal(1, PlayerPrefs.GetInt("Hint6"));
         app.Run("Manager ENManager.ShowMessage hello");
         Assert.True(GameObject.Find("NEN/Message").activeSelf);
         Assert.False(GameObject.Find("NEN/MessageNeed").activeSelf);
