@@ -324,7 +324,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 p) => points[index] = p;
         public void SetPositions(Vector3[] ps) { for (int i = 0; i < ps.Length && i < points.Length; i++) points[i] = ps[i]; }
         public void SetVertexCount(int count) => positionCount = count;
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class TextMesh : Component
