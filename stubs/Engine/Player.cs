@@ -67,17 +67,22 @@ namespace UnityEngine
                 }
         }
 
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+
+        /// <summary>Calls a message (Awake, Update, OnMouseDown…) the way Unity does: any access, looked up once a type.</summary>
         internal static void Call(object target, string method, params object[] args)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
+            var key = (target.GetType(), method, args.Length);
+            if (!methods.TryGetValue(key, out var m))
             {
-                var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-                if (m == null) continue;
-                try { m.Invoke(target, args); }
-                catch (TargetInvocationException e) { Debug.Log(e.InnerException); }
-                return;
+                for (var type = key.Item1; type != null && m == null; type = type.BaseType)
+                    m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                methods[key] = m;
             }
+            if (m == null) return;
+            try { m.Invoke(target, args); }
+            catch (TargetInvocationException e) { Debug.Log(e.InnerException); }
         }
 
         internal static void Destroy(Object o, float t) => destroys.Add((o, Time.time + t));

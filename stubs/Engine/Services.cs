@@ -48,7 +48,7 @@ namespace UnityEngine
 
         static void Send(string message)
         {
-            foreach (var b in pressed.GetComponents<MonoBehaviour>())
+            foreach (var b in pressed.components.OfType<MonoBehaviour>().ToArray())
                 if (b.enabled) Player.Call(b, message);
         }
 
@@ -76,11 +76,6 @@ namespace UnityEngine
         }
 
         internal static void EndFrame() { down = up = false; keys.Clear(); }
-    }
-
-    internal static class GameObjectExtensions
-    {
-        internal static T[] GetComponents<T>(this GameObject g) => g.components.OfType<T>().ToArray();
     }
 
     public static class Screen
