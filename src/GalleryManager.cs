@@ -37,7 +37,7 @@ public class GalleryManager : MonoBehaviour
             JSONObject newMention = new JSONObject();
             for (int i = 0; i < gallery.Mentions.Count; i++)
             {
-                if(!gallery.Mentions[i].ToString().Contains(mention.nodeManager.node.Id.ToString()))
+                if(!gallery.Mentions[i].ToString().Equals(mention.nodeManager.node.Id.ToString()))
                 {
                     newMention.Add(gallery.Mentions[i]);
                 }
@@ -149,7 +149,7 @@ public class GalleryManager : MonoBehaviour
             if (Input.GetMouseButtonUp(0))
             {
                 var array = GameObject.FindGameObjectsWithTag("Node");
-                for (var i = 0; i < array.Length; i++)
+                if (array.Length > 0)
                 {
                     var distance = Mathf.Infinity;
                     var position = ray;
@@ -170,7 +170,7 @@ public class GalleryManager : MonoBehaviour
 
                         for (int k = 0; k < gallery.Mentions.Count; k++)
                         {
-                            if (gallery.Mentions[k].ToString().Contains(nodeManager.node.Id.ToString()))
+                            if (gallery.Mentions[k].ToString().Equals(nodeManager.node.Id.ToString()))
                             {
                                 NEN.instance.Toast("قبلا اضافه شده");
                                 connectable = "";

@@ -43,13 +43,17 @@ public class GalleryTests
     public void MentionFindAndRemove()
     {
         using var app = WithPhoto();
-        app.Run("drag GalleryP(Clone)/Logo/add Root/Ali", "drag GalleryP(Clone)/Logo/add Root/Ali");
+        app.Run("drag GalleryP(Clone)/Logo/add Mina/P8", "drag GalleryP(Clone)/Logo/add Root/Ali");
+        Assert.Equal("[13,3]", app.Sql("SELECT Mention FROM GalleryTbl"));
+        Assert.False(app.Shows("قبلا اضافه شده"));
+        app.Run("drag GalleryP(Clone)/Logo/add Root/Ali");
         Assert.True(app.Shows("قبلا اضافه شده"));
-        Assert.Equal("[3]", app.Sql("SELECT Mention FROM GalleryTbl"));
-        var slot = Photo.Mentions[0];
+        var slot = Photo.Mentions[1];
         Assert.True(slot.gameObject.activeSelf);
         Assert.Equal("Ali", slot.Name.newText);
-        app.Run("wait 3", "tap GalleryP(Clone)/Mentions/M0/remove");
+        app.Run("wait 3", "tap GalleryP(Clone)/Mentions/M1/remove");
+        Assert.Equal("[13]", app.Sql("SELECT Mention FROM GalleryTbl"));
+        app.Run("tap GalleryP(Clone)/Mentions/M0/remove");
         Assert.Equal("[]", app.Sql("SELECT Mention FROM GalleryTbl"));
         app.Run("drag GalleryP(Clone)/Logo/add Root/Sara", "tap GalleryP(Clone)/Mentions/M0/find");
         Assert.Equal(Family.Node("Sara"), ENManager.instance.target);
