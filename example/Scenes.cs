@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
-    /// <summary>Registers the scenes, loads "login" and lets the splash call NSplash.Go.</summary>
+    /// <summary>Registers the scenes and loads "login", whose splash calls NSplash.Go.</summary>
     public static void Start(string dataPath)
     {
         Application.persistentDataPath = dataPath;
@@ -23,8 +23,6 @@ public static class Scenes
         SceneManager.Register("Tree", Tree);
         SceneManager.Register("Manager", Manager);
         Application.LoadLevel("login");
-        Player.Frame();
-        GameObject.Find("Splash").GetComponent<NSplash>().Go();
         Player.RunToRest();
     }
 
@@ -97,6 +95,7 @@ public static class Scenes
         var splash = Make("Splash").AddComponent<NSplash>();
         splash.version = Label("Version", splash.gameObject);
         splash.LoginPop = login;
+        splash.Invoke("Go", 1);  // the end of the splash's animation, on each load of "login"
     }
 
     static void Tree()
@@ -141,7 +140,11 @@ public static class Scenes
 
         var hints = Make("Hints").AddComponent<HintSystem>();
         for (int id = 1; id <= 7; id++)
-            hints.hints.Add(new HintSystem.Hint { id = id, view = Make("Hint" + id, hints.gameObject, false) });
+        {
+            var view = Make("Hint" + id, hints.gameObject, false);
+            view.AddComponent<Button>().onClick.AddPersistentListener(hints, "Done", id.ToString());  // a tap dismisses the hint
+            hints.hints.Add(new HintSystem.Hint { id = id, view = view });
+        }
 
         var picker = Make("Picker");
         picker.AddComponent<Kakera.PickerController>();
@@ -158,7 +161,9 @@ public static class Scenes
         g.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1);
         var node = g.AddComponent<NodeManager>();
         g.AddComponent<Drag>();
-        g.AddComponent<ClickListener>().onClicked.AddPersistentListener(node, "SetTarget");
+        var listener = g.AddComponent<ClickListener>();
+        listener.onClicked.AddPersistentListener(node, "SetTarget");
+        listener.onDubbleClick.AddPersistentListener(node, "Close", "true");
         node.colors = new List<Color> { Color.gray, Color.white, Color.black, Color.gray, Color.white };
         node.beat = g.AddComponent<Animator>();
         node.hint = Make("Hint", g, false);

@@ -20,7 +20,7 @@ public static class Task
     /// </summary>
     public static bool IsPhoneValid(string phone)
     {
-        return phone != null && Regex.IsMatch(changePersianNumbersToEnglish(phone).Trim(), @"^(\+98|0)?9[0-9]{9}$");
+        return phone != null && Regex.IsMatch(changePersianNumbersToEnglish(phone), @"^(\+98|0)?9[0-9]{9}$");
     }
 
     public static string changePersianNumbersToEnglish(string text)
@@ -136,6 +136,10 @@ public static class Task
         letters['ی'] = (0xFBFC, true);
     }
 
+    // A word of Latin letters and digits, and a number, each with its inner punctuation.
+    const string word = "[A-Za-z0-9۰-۹]+(?:[.:/@_-][A-Za-z0-9۰-۹]+)*";
+    const string digits = "[0-9۰-۹٠-٩]+(?:[.:/@_-][0-9۰-۹٠-٩]+)*";
+
     static bool JoinsNext(string s, int i)
     {
         return i >= 0 && letters.TryGetValue(s[i], out var l) && l.dual;
@@ -143,7 +147,8 @@ public static class Task
 
     /// <summary>
     /// Persian letters joined into their presentation forms, and each line put in display order for
-    /// left-to-right text: the line is reversed, runs of Latin letters and digits keep their order.
+    /// left-to-right text: the line is reversed, but a run of digits (Latin, Persian or Arabic-Indic)
+    /// and a run of Latin words, with the spaces between them, keep their reading order.
     /// </summary>
     public static string StringValue(string text)
     {
@@ -164,14 +169,14 @@ public static class Task
                 shaped.Append(c);
                 continue;
             }
-            bool after = l.dual && i + 1 < text.Length && letters.ContainsKey(text[i + 1]);
+            bool after = l.dual && i + 1 < text.Length && letters.ContainsKey(text[i + 1]) && text[i + 1] != 'ء';
             int offset = before ? (after ? 3 : 1) : (after ? 2 : 0);
             shaped.Append((char)(l.form + offset));
         }
         string[] lines = shaped.ToString().Replace("\r\n", "\n").Split('\n');
         for (int i = 0; i < lines.Length; i++)
         {
-            MatchCollection runs = Regex.Matches(lines[i], @"[A-Za-z0-9]+(?:[.:/@_-][A-Za-z0-9]+)*|.", RegexOptions.Singleline);
+            MatchCollection runs = Regex.Matches(lines[i], "(?=[0-9۰-۹.:/@_-]*[A-Za-z])" + word + "(?: +" + word + ")*|" + digits + "|.", RegexOptions.Singleline);
             StringBuilder line = new StringBuilder();
             for (int r = runs.Count - 1; r >= 0; r--)
             {

@@ -16,6 +16,7 @@ public sealed class App : IDisposable
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "ft-test-" + Guid.NewGuid().ToString("N"));
     readonly StringWriter output = new StringWriter();
     readonly TextWriter console = Console.Out;
+    readonly RuntimePlatform platform = Application.platform;
     Server.WebServer server;
 
     public App(string seedSql = null, bool start = true)
@@ -67,6 +68,7 @@ public sealed class App : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        Application.platform = platform;
         server.Dispose();
         Player.Reset();
         try { Directory.Delete(Dir, true); } catch (IOException) { }

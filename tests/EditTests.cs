@@ -17,6 +17,16 @@ public class EditTests
     }
 
     [Fact]
+    public void CreatorKeepsTheirRightsAfterSavingThemself()
+    {
+        using var app = new App();
+        app.OpenTree();
+        app.Run("\"جد بزرگ/اسم تو\" NodeManager.UpdateNode", "tap \"جد بزرگ\"");
+        Assert.Equal(2, ENManager.instance.MyNode.Roll);
+        Assert.True(GameObject.Find("جد بزرگ/Logo/sort").activeSelf);
+    }
+
+    [Fact]
     public void SaveSendsOnlyWhatChanged()
     {
         using var app = Family.Open();
@@ -96,7 +106,7 @@ public class EditTests
     public void FoldAndUnfoldABranch()
     {
         using var app = Family.Open();
-        app.Run("Root/Ali NodeManager.Close true");
+        app.Run("tap Root/Ali 2");
         Assert.False(GameObject.Find("Root/Ali/Reza/Logo").activeSelf);
         Assert.True(Family.Node("Reza").hidden);
         app.Run("tap Root/Ali/Logo/childs");

@@ -72,6 +72,9 @@ public class RuleTests
     {
         Assert.Equal("Hello ... ", Text<TextView>("", v => { v.newText = "Hello world"; v.LineCount = 5; v.English = true; }).GetComponent<TextMesh>().text);
         Assert.Equal("\uFEE1\uFEFC\uFEB3 2", Text<TextView>("", v => v.newText = "2 سلام").GetComponent<TextMesh>().text);
+        Assert.Equal("Sara Jones", Text<TextView>("", v => v.newText = "Sara Jones").GetComponent<TextMesh>().text);
+        Assert.Equal("۱۲۳ \uFEE9\uFEEE\uFEE7", Text<TextView>("", v => v.newText = "نوه ۱۲۳").GetComponent<TextMesh>().text);
+        Assert.Equal("ء\uFBFD\uFEB7", Text<TextView>("", v => v.newText = "شیء").GetComponent<TextMesh>().text);
         Assert.Equal("aaa bbb\nccc ddd", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.LineCount = 7; v.newText = "aaa bbb ccc ddd"; }).GetComponent<TextMesh>().text);
         Assert.Equal("a\n... b", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.Line = 2; v.newText = "a|b|c"; v.breaking = "|"; }).GetComponent<TextMesh>().text);
         var view = Text<TextView>("", v => { v.newText = "first"; v.shadow = true; });

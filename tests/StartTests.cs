@@ -33,8 +33,9 @@ public class StartTests
     public void SignInByPhoneAndCode()
     {
         using var app = new App();
-        app.Run("LoginPop/Phone InputField.text 0912", "LoginPop NLogin.Login");
+        app.Run("LoginPop/Phone InputField.text 0912", "LoginPop NLogin.Login", "LoginPop/Phone InputField.text \" 09121234567\"", "LoginPop NLogin.Login");
         Assert.True(app.Shows("شمارتو درست وارد نکردی!"));
+        Assert.DoesNotContain("SMS to", app.Output);
         app.Run("LoginPop/Phone InputField.text +989121234567", "LoginPop NLogin.Login");
         Assert.Equal("09121234567", App.Get<UnityEngine.UI.InputField>("LoginPop/Phone").text);
         Assert.True(GameObject.Find("LoginPop/CodeBox").activeSelf);
@@ -90,5 +91,6 @@ public class StartTests
         app.Run("key LeftShift C");
         Assert.Equal("", PlayerPrefs.GetString("User"));
         Assert.Equal("login", Application.loadedLevelName);
+        Assert.True(GameObject.Find("LoginPop").activeSelf);
     }
 }

@@ -34,6 +34,9 @@ public class ThroughoutTests
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(file).Take(4));
         Assert.True(app.Shows("در گالری گوشی ذخیره شد"));
         Assert.Contains("Rad", App.Get<TextView_UI>("UI/SenobarName").newText);
+        Application.platform = RuntimePlatform.Android;
+        app.Run("Manager ENManager.ScreenShot");
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Directory.GetFiles(Path.Combine(app.Dir, "DCIM"), "Senobar_*.png").Single()).Take(4));
     }
 
     [Fact]
@@ -49,8 +52,9 @@ public class ThroughoutTests
         Assert.Equal(1, PlayerPrefs.GetInt("Hint1"));
         Assert.False(GameObject.Find("Hints/Hint1").activeSelf);
         Assert.True(GameObject.Find("Hints/Hint2").activeSelf);
-        Assert.True(HintSystem.instance.Check(1));
-        Assert.False(HintSystem.instance.Check(2));
+        app.Run("Hints/Hint2 Button.onClick");
+        Assert.Equal(1, PlayerPrefs.GetInt("Hint2"));
+        Assert.True(GameObject.Find("Hints/Hint3").activeSelf);
     }
 
     [Fact]
@@ -117,6 +121,18 @@ public class ThroughoutTests
         listener.screenPosition = new Vector3(1, 1, 0);
         app.Run("wait 5");
         Assert.True(Vector3.Distance(Camera.main.ScreenToWorldPoint(Vector3.zero) + new Vector3(1, 1, 0), button.transform.position) < 0.1f);
+    }
+
+    [Fact]
+    public void PushTellsTheTreesOtherUsers()
+    {
+        using var app = new App(Family.Seed);
+        Application.platform = RuntimePlatform.Android;
+        app.SignIn("09350000000");
+        app.Run("key LeftShift C");
+        app.OpenTree();
+        app.Run("tap Root/Ali", "tap Root/Ali/Logo/roll");
+        Assert.Contains("Push to " + PushPole.PushPole.GetId() + ": ", app.Output);
     }
 
     [Fact]

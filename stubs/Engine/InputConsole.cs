@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the console is the input device. One line at a time, each then
 // run to rest: "<path> <Component>.<member> [value]" calls a method or sets a field (a UnityEvent
-// field is invoked), "tap <path>", "drag <path> <toPath>", "touch x y [x y]", "key <KeyCode>...",
+// field is invoked), "tap <path> [count]" (taps 0.1 s apart), "drag <path> <toPath>", "touch x y [x y]", "key <KeyCode>...",
 // "wait <seconds>", "show [path]". A path or value with spaces goes in double quotes.
 using System;
 using System.Collections.Generic;
@@ -46,9 +46,13 @@ namespace UnityEngine
                 switch (words[0])
                 {
                     case "tap":
-                        Input.Press(Shown(words[1]));
-                        Player.Frame();
-                        Input.Lift();
+                        for (int taps = words.Count > 2 ? int.Parse(words[2]) : 1; taps > 0; taps--)
+                        {
+                            Input.Press(Shown(words[1]));
+                            Player.Frame();
+                            Input.Lift();
+                            if (taps > 1) Player.Frame();
+                        }
                         break;
                     case "drag":
                         var from = Shown(words[1]);
@@ -78,7 +82,7 @@ namespace UnityEngine
                         break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is TargetInvocationException)
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is InvalidCastException || e is TargetInvocationException)
             {
                 Console.WriteLine("console: " + (e.InnerException ?? e).Message);
             }

@@ -95,7 +95,8 @@ namespace UnityEngine
     public static class Application
     {
         public static string version => "1.0";
-        public static RuntimePlatform platform =>
+        /// <summary>The machine's, unless the host names another.</summary>
+        public static RuntimePlatform platform { get; set; } =
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;

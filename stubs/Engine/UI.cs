@@ -126,10 +126,12 @@ namespace UnityEngine
         public void AddField(string name, string value) => fields.Add(new KeyValuePair<string, string>(name, value ?? ""));
     }
 
-    /// <summary>Prints the calls it gets; startActivity shows the intent's calls.</summary>
+    /// <summary>Prints the calls it gets; startActivity shows the intent's calls. The phone's public
+    /// folders (Environment.getExternalStoragePublicDirectory) stand as folders in persistentDataPath.</summary>
     public class AndroidJavaObject
     {
         internal readonly string className;
+        string folder;
         readonly List<string> calls = new List<string>();
         public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 
@@ -146,10 +148,16 @@ namespace UnityEngine
         public T Call<T>(string method, params object[] args)
         {
             var line = Record(method, args);
+            if (method == "getAbsolutePath" && folder != null) return (T)(object)folder;
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)this : Result<T>(line);
         }
-        public T CallStatic<T>(string method, params object[] args) => Result<T>(Record(method, args));
-        public T GetStatic<T>(string field) => Result<T>(className + "." + field);
+        public T CallStatic<T>(string method, params object[] args)
+        {
+            var line = Record(method, args);
+            if (method != "getExternalStoragePublicDirectory") return Result<T>(line);
+            return (T)(object)new AndroidJavaObject("java.io.File") { folder = Path.Combine(Application.persistentDataPath, Convert.ToString(args[0])) };
+        }
+        public T GetStatic<T>(string field) => Result<T>(field.StartsWith("DIRECTORY_") ? field.Substring(10) : className + "." + field);
 
         static T Result<T>(string line) =>
             typeof(T) == typeof(string) ? (T)(object)line : typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(line) : default;

@@ -113,7 +113,7 @@ namespace Server
                     Execute(db, "INSERT INTO TreeTbl (CreatorId) VALUES ($u)", ("$u", user["Id"]));
                     var tree = Scalar(db, "SELECT last_insert_rowid()");
                     Execute(db, "INSERT INTO NodeTbl (TreeId, Name, isMain) VALUES ($t, 'جد بزرگ', 1)", ("$t", tree));
-                    Execute(db, "INSERT INTO NodeTbl (TreeId, ParentId, Name, Phone, X, Y) VALUES ($t, last_insert_rowid(), 'اسم تو', $p, 0, -2)", ("$t", tree), ("$p", phone));
+                    Execute(db, "INSERT INTO NodeTbl (TreeId, ParentId, Name, Phone, X, Y, Roll) VALUES ($t, last_insert_rowid(), 'اسم تو', $p, 0, -2, 2)", ("$t", tree), ("$p", phone));
                 }
                 Execute(db, "UPDATE UserTbl SET Pass = $t WHERE Id = $id", ("$t", token), ("$id", user["Id"]));
                 Sms(phone, token);
@@ -121,6 +121,7 @@ namespace Server
             else if (user == null) return Message(404, "کاربری با این شماره پیدا نشد!");
             else if (!verify.Equals(user["Pass"])) return Message(401, "کد وارد شده درست نیست!");
             Execute(db, "UPDATE UserTbl SET Key = $k, Data = $d, AndroidId = $a WHERE Id = $id", ("$k", key), ("$d", data), ("$a", androidId), ("$id", user["Id"]));
+            Execute(db, "UPDATE NodeTbl SET Key = $k WHERE Phone = $p", ("$k", key), ("$p", phone));
             user = User();
             var trees = Query(db, "SELECT T.*, (SELECT Family FROM NodeTbl WHERE TreeId = T.Id AND isMain = 1 AND NodeActive = 1) AS MainFamily FROM TreeTbl T " +
                 "WHERE T.Active = 1 AND (T.CreatorId = $u OR T.Id IN (SELECT TreeId FROM NodeTbl WHERE Phone = $p AND NodeActive = 1)) ORDER BY T.Id", ("$u", user["Id"]), ("$p", phone));
