@@ -44,8 +44,10 @@ public class EditTests
     {
         using var app = Family.Open();
         app.Run("tap Root/Ali/Reza", "drag Root/Ali/Reza/Logo/cut Mina");
-        Assert.Equal(3L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
+        Assert.Equal(3, Family.Node("Reza").node.ParentId);
+        Assert.False(GameObject.Find("Root/Ali/Reza/Logo/done").activeSelf);
         app.Run("drag Root/Ali/Reza/Logo/cut Root");
+        Assert.Equal(1, Family.Node("Reza").node.ParentId);
         Assert.True(GameObject.Find("Root/Reza/Logo/done").activeSelf);
         app.Run("tap Root/Reza/Logo/done", "Root/Ali NodeManager.Remove");
         Assert.Equal(1L, app.Sql("SELECT ParentId FROM NodeTbl WHERE Id = 4"));
@@ -97,9 +99,10 @@ public class EditTests
     {
         using var app = Family.Open();
         app.Run("tap Root", "tap Root/Logo/sort");
-        Assert.Equal(-2, Family.Node("Sara").transform.position.y);
-        Assert.Equal(-2, Family.Node("Ali").transform.position.y);
-        Assert.Equal(2, System.Math.Abs(Family.Node("Sara").transform.position.x - Family.Node("Ali").transform.position.x));
+        Assert.Equal(new Vector3(0, -2, 0), Family.Node("Sara").transform.position);
+        Assert.Equal(new Vector3(-2, -2, 0), Family.Node("Ali").transform.position);
+        Assert.Equal(new Vector3(-2, -4, 0), Family.Node("Reza").transform.position);
+        Assert.All(new[] { "Sara", "Ali", "Reza" }, name => Assert.False(Family.Node(name).done));
     }
 
     [Fact]
@@ -121,10 +124,17 @@ public class EditTests
     [Fact]
     public void ProfileShowsThePerson()
     {
-        using var app = Family.Open();
+        using var app = new App(Family.Seed);
+        var picture = System.IO.Path.Combine(app.Dir, "pictures", "sara.png");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(picture));
+        System.IO.File.WriteAllBytes(picture, new Texture2D(3, 5).EncodeToPNG());
+        app.Sql("UPDATE NodeTbl SET Description = 'Gardener', Image = '" + picture + "' WHERE Id = 2");
+        app.OpenTree();
         app.Run("tap Root/Sara", "tap Root/Sara/Logo/details");
         Assert.Equal("Sara", App.Get<UnityEngine.UI.InputField>("UI/Profile(Clone)/Name").text);
+        Assert.Equal("Gardener", App.Get<UnityEngine.UI.InputField>("UI/Profile(Clone)/Description").text);
         Assert.Equal("09121234567", App.Get<UnityEngine.UI.InputField>("UI/Profile(Clone)/Phone").text);
+        Assert.Equal(5, App.Get<UnityEngine.UI.RawImage>("UI/Profile(Clone)/Avatar").texture.height);
     }
 
     [Fact]

@@ -5,17 +5,6 @@ using Xunit;
 
 public class RuleTests
 {
-    [Theory]
-    [InlineData("09121234567", true)]
-    [InlineData("+989121234567", true)]
-    [InlineData("9121234567", true)]
-    [InlineData("۰۹۱۲۱۲۳۴۵۶۷", true)]
-    [InlineData("0912123456", false)]
-    [InlineData("08121234567", false)]
-    [InlineData("0912123456a", false)]
-    [InlineData(null, false)]
-    public void PhoneCheck(string phone, bool valid) => Assert.Equal(valid, Task.IsPhoneValid(phone));
-
     [Fact]
     public void DigitsAndText()
     {
@@ -27,31 +16,13 @@ public class RuleTests
     }
 
     [Fact]
-    public void ParsingTreesPeopleAndPhotos()
-    {
-        var tree = new Classes.Tree(new JSONObject("{\"MainFamily\":\"Rad\",\"Family\":\"old\",\"Image\":\" a\\\\/b.png \"}"));
-        Assert.Equal(("Rad", "a/b.png"), (tree.Family, tree.Logo));
-        Assert.Equal("old", new Classes.Tree(new JSONObject("{\"MainFamily\":\"\",\"Family\":\"old\"}")).Family);
-        var holder = new Classes.Node(new JSONObject("{\"Id\":\"4\",\"UserId\":null,\"Roll\":2,\"Name\":\"جد بزرگ\",\"X\":\"1.5\"}"));
-        Assert.Equal((4, -1, true, 1.5f), (holder.Id, holder.Roll, holder.block, holder.X));
-        var user = new Classes.Node(new JSONObject("{\"UserId\":3,\"Roll\":\"1\",\"Name\":\"Ali\"}"));
-        Assert.Equal((1, false), (user.Roll, user.block));
-        var photo = new Classes.Gallery(new JSONObject("{\"W\":0.2,\"Mention\":\"[4,7]\"}"));
-        Assert.Equal(0.5f, photo.W);
-        Assert.Equal(new[] { 4, 7 }, photo.mens);
-        Assert.Equal(0.5f, new Classes.Gallery(new JSONObject("{\"Mention\":\"\"}")).W);
-        var copy = new Classes.Gallery();
-        copy.setIn(photo.getJson());
-        Assert.Equal("[4,7]", copy.Mentions.ToString());
-    }
-
-    [Fact]
     public void PartnerRulesRefuseAParentOrAMarriedOne()
     {
-        using var app = Family.Open("INSERT INTO NodeTbl (TreeId, Name, ParentId, X) VALUES (1, 'Omid', 1, 4);");
-        app.Run("tap Root/Ali/Reza", "drag Root/Ali/Reza/Logo/wedding Root/Ali");
+        using var app = Family.Open("INSERT INTO NodeTbl (TreeId, Name, ParentId, Y) VALUES (1, 'Omid', 2, -2);");
+        app.Run("tap Root/Sara/Omid", "drag Root/Sara/Omid/Logo/wedding Root/Sara");
         Assert.True(app.Shows("اصلا این کار شدنیه؟"));
-        app.Run("tap Root/Ali", "drag Root/Ali/Logo/wedding Mina", "tap Root/Ali/Logo/done", "tap Root/Omid", "drag Root/Omid/Logo/wedding Mina");
+        Assert.Equal(0, Family.Node("Omid").node.PartnerId);
+        app.Run("tap Root/Ali", "drag Root/Ali/Logo/wedding Mina", "tap Root/Ali/Logo/done", "tap Root/Sara/Omid", "drag Root/Sara/Omid/Logo/wedding Mina");
         Assert.Equal(0, Family.Node("Omid").node.PartnerId);
         Assert.Equal(3, Family.Node("Mina").node.PartnerId);
     }

@@ -56,12 +56,15 @@ public class StartTests
         using var app = new App();
         app.Run("LoginPop/Phone InputField.text 09121234567", "LoginPop NLogin.Login", "LoginPop NLogin.SendSmsButton");
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(app.Output, "SMS to"));
-        app.Run("wait 2");
-        Assert.Contains(":" + (App.Get<NLogin>("LoginPop").time / 1000 % 60).ToString("D2") + " ", App.Get<UnityEngine.UI.Text>("LoginPop/Refresh/Text").text);
-        app.Run("LoginPop NLogin.time 0", "LoginPop NLogin.SendSmsButton");
+        var login = App.Get<NLogin>("LoginPop");
+        int before = login.time;
+        app.Run("wait 5");
+        Assert.InRange(login.time, before - 5000, before - 4000);
+        Assert.Contains(System.TimeSpan.FromMilliseconds(login.time).ToString(@"mm\:ss"), App.Get<UnityEngine.UI.Text>("LoginPop/Refresh/Text").text);
+        app.Run("wait 60", "LoginPop NLogin.SendSmsButton");
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(app.Output, "SMS to 09121234567: " + NEN.instance.Me.Pass).Count);
         Assert.True(app.Shows("پیامک ارسال شد"));
-        Assert.Equal(120000, App.Get<NLogin>("LoginPop").time);
+        Assert.Equal(120000, login.time);
     }
 
     [Fact]

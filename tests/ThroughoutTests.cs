@@ -14,7 +14,9 @@ public class ThroughoutTests
         Assert.Equal("40 کاربر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/User").newText);
         app.Run("Manager ENManager.AddGraph");
         Assert.Equal("45 نفر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/Node").newText);
-        app.Run("Manager ENManager.AddGroup", "Manager ENManager.AddChat");
+        app.Run("Manager ENManager.AddGroup");
+        Assert.Equal("25 کاربر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/User").newText);
+        app.Run("Manager ENManager.AddChat");
         Assert.Equal("48 کاربر دیگر مورد نیاز ", App.Get<TextView_UI>("NEN/MessageNeed/pop/User").newText);
         app.Run("Manager ENManager.Share");
         Assert.Contains("startActivity(android.content.Intent {", app.Output);
@@ -60,11 +62,17 @@ public class ThroughoutTests
     [Fact]
     public void MusicClicksAndMute()
     {
-        using var app = new App();
+        using var app = Family.Open();
         var music = App.Get<AudioSource>("NEN");
         Assert.Equal("Music", music.clip.name);
         Assert.True(music.isPlaying);
-        app.Run("NEN NEN.Play2DClipAtPoint cellClick");
+        Input.Press(GameObject.Find("Root/Ali"));
+        Player.Frame();
+        Input.Lift();
+        for (int i = 0; i < 20 && GameObject.Find("TempAudio") == null; i++) Player.Frame();
+        var click = App.Get<AudioSource>("TempAudio");
+        Assert.Equal("cellClick", click.clip.name);
+        Assert.True(click.isPlaying);
         app.Run("NEN NEN.ToggleAudio");
         Assert.True(music.mute);
         app.Run("NEN NEN.ToggleAudio");

@@ -60,13 +60,16 @@ public class TreeTests
     [Fact]
     public void TreeIsShown()
     {
-        using var app = Family.Open();
+        using var app = Family.Open("INSERT INTO GalleryTbl (TreeId, ParentId, Mention, X, Y) VALUES (1, 2, '[3]', 4, 5);");
         Assert.Equal(new Vector3(2, -4, 0), Family.Node("Reza").transform.position);
         Assert.Equal(80, Family.Node("Reza").GetComponentsInChildren<LineRenderer>()[0].positionCount);
         Assert.Equal(2, ENManager.instance.MyNode.Roll);
         Assert.Equal("Sara", ENManager.instance.MyNode.Name);
         Assert.Equal("5 نفر ثبت شده ", App.Get<TextView_UI>("UI/Nodes").newText);
         Assert.Equal("2 کاربر متصل شده ", App.Get<TextView_UI>("UI/Users").newText);
+        Assert.Equal(new Vector3(4, 5, 0), GameObject.Find("GalleryP(Clone)").transform.position);
+        app.Run("tap GalleryP(Clone)");
+        Assert.Equal("Ali", App.Get<Mention>("GalleryP(Clone)/Mentions/M0").Name.newText);
     }
 
     [Fact]
