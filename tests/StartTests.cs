@@ -64,7 +64,7 @@ public class StartTests
         app.Run("wait 60", "LoginPop NLogin.SendSmsButton");
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(app.Output, "SMS to 09121234567: " + NEN.instance.Me.Pass).Count);
         Assert.True(app.Shows("پیامک ارسال شد"));
-        Assert.Equal(120000, login.time);
+        Assert.InRange(login.time, 115000, 120000);  // back at 2:00, less the frames the request took
     }
 
     [Fact]
