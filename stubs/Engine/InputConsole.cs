@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: the console is the input device. One line at a time, each then
 // run to rest: "<path> <Component>.<member> [value]" calls a method or sets a field (a UnityEvent
-// field is invoked), "tap <path> [count]" (taps 0.1 s apart), "drag <path> <toPath>", "touch x y [x y]", "key <KeyCode>...",
-// "wait <seconds>", "show [path]". A path or value with spaces goes in double quotes.
+// field is invoked), "tap <path> [count]" (taps 0.1 s apart), "drag <path> <toPath>",
+// "touch x y [x y]", "key <KeyCode>...", "wait <seconds>", "show [path]". A path or value with
+// spaces goes in double quotes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
