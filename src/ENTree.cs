@@ -32,9 +32,9 @@ public class ENTree : MonoBehaviour
     }
     public void Open(Classes.Tree tree)
     {
-        NEN.instance.SelectedTree = tree;
         if (NEN.instance.Loading.activeSelf)
             return;
+        NEN.instance.SelectedTree = tree;
         NEN.instance.Loading.gameObject.SetActive(true);
         Dictionary<string, object> column_values = new Dictionary<string, object>();
         column_values.Add("model", "NodeTbl as A");

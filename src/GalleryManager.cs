@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using static Classes;
@@ -320,7 +321,7 @@ public class GalleryManager : MonoBehaviour
         lst.Add("model", "GalleryTbl as A");
         if (gallery.Id == 0)
         {
-            var query = "insert into GalleryTbl (X,Y,Image,TreeId,ParentId,Mention,W) values (" + gallery.X + "," + gallery.Y + ",N'" + SqlText(gallery.Image) + "'," +  NEN.instance.SelectedTree.Id + ","+ gallery.ParentId + "," + "N'[]'"  + "," + gallery.W + ")";
+            var query = "insert into GalleryTbl (X,Y,Image,TreeId,ParentId,Mention,W) values (" + gallery.X.ToString(CultureInfo.InvariantCulture) + "," + gallery.Y.ToString(CultureInfo.InvariantCulture) + ",N'" + SqlText(gallery.Image) + "'," +  NEN.instance.SelectedTree.Id + ","+ gallery.ParentId + "," + "N'[]'"  + "," + gallery.W.ToString(CultureInfo.InvariantCulture) + ")";
             lst.Add("where", " TreeId=" + NEN.instance.SelectedTree.Id + " order by Id desc ");
             lst.Add("update", query);
             ENManager.instance.SendPush(ENManager.instance.MyNode.Name + " " + ENManager.instance.MyNode.Family + " یک عکس به گالری را اضافه کرد ");
@@ -377,13 +378,13 @@ public class GalleryManager : MonoBehaviour
         }
         if (!BackUp.X.Equals(gallery.X))
         {
-            temp = temp + "X =" + gallery.X + ",";
+            temp = temp + "X =" + gallery.X.ToString(CultureInfo.InvariantCulture) + ",";
         }
         if (!BackUp.W.Equals(gallery.W))
         {
-            temp = temp + "W =" + gallery.W + ",";
+            temp = temp + "W =" + gallery.W.ToString(CultureInfo.InvariantCulture) + ",";
         }
-        temp = temp + "Y =" + gallery.Y;
+        temp = temp + "Y =" + gallery.Y.ToString(CultureInfo.InvariantCulture);
         print("save " + temp);
         return temp;
     }

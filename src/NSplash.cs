@@ -84,7 +84,7 @@ public class NSplash : MonoBehaviour
                                 break;
                             case Classes.Request.Select:
                                 print(res.obj[0].ToString());
-                                if(float.Parse(Application.version)<((JSONObject)res.obj[0]).GetFloat("Data")){
+                                if(new System.Version(Application.version)<new System.Version(((JSONObject)res.obj[0]).GetString("Data"))){
                                     NEN.instance.Toast("بروزرسانی جدید رسید.بروز کن!!");
                                    Invoke(nameof(OpenUpdate),2f);
                                 }else{

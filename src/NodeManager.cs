@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -153,13 +154,13 @@ public class NodeManager : MonoBehaviour {
                         }
                     }
 
-                    if (Vector3.Distance(closestRessource.transform.position, ss) < 1)
+                    if (closestRessource && Vector3.Distance(closestRessource.transform.position, ss) < 1)
                     {
                         NodeManager nd = closestRessource.GetComponentInChildren<NodeManager>();
 
                         if (connectable.Equals("wedding"))
                         {
-                            if (nd.node.Gender == node.Gender || nd.node.Id==node.ParentId || nd.node.ParentId==node.ParentId || nd.node.PartnerId != 0 || (node.parent && nd.node.Id == node.parent.node.PartnerId))
+                            if (nd.node.Gender == node.Gender || nd.node.Id==node.ParentId || (node.ParentId!=0 && nd.node.ParentId==node.ParentId) || nd.node.PartnerId != 0 || (node.parent && nd.node.Id == node.parent.node.PartnerId))
                             {
                                 if (nd.node.Id == 0)
                                 {
@@ -294,7 +295,7 @@ public class NodeManager : MonoBehaviour {
         }
         else
         {
-            foreach (Classes.Node n in node.nodes)
+            foreach (Classes.Node n in node.nodes.ToArray())
             {
                 if (n.Id == 0)
                 {
@@ -527,7 +528,7 @@ public class NodeManager : MonoBehaviour {
         obj.Add("model", "NodeTbl as A");
         if (node.Id == 0)
         {
-            string sql = string.Format("insert into NodeTbl (X,Y,Name,TreeId,ParentId,PartnerId,Gender) values ({0},{1},N'{2}',{3},{4},{5},{6})", node.X, node.Y, Escape(node.Name), NEN.instance.SelectedTree.Id, node.ParentId, node.PartnerId, node.Gender);
+            string sql = string.Format(CultureInfo.InvariantCulture, "insert into NodeTbl (X,Y,Name,TreeId,ParentId,PartnerId,Gender) values ({0},{1},N'{2}',{3},{4},{5},{6})", node.X, node.Y, Escape(node.Name), NEN.instance.SelectedTree.Id, node.ParentId, node.PartnerId, node.Gender);
             obj.Add("where", " TreeId=" + NEN.instance.SelectedTree.Id + " order by Id desc ");
             obj.Add("update", sql);
             ENManager.instance.SendPush(ENManager.instance.MyNode.Name+" "+ENManager.instance.MyNode.Family + " یک برگ اضافه کرد ");
@@ -622,9 +623,9 @@ public class NodeManager : MonoBehaviour {
         }
         if (!BackUp.X.Equals(node.X))
         {
-            returnSql += "X =" + node.X + ",";
+            returnSql += "X =" + node.X.ToString(CultureInfo.InvariantCulture) + ",";
         }
-        returnSql +="Y =" + node.Y;
+        returnSql +="Y =" + node.Y.ToString(CultureInfo.InvariantCulture);
         return returnSql;
     }
 

@@ -128,21 +128,20 @@ public class TextView : MonoBehaviour
                 }
                 break;
             case TextType.MultiLine:
-                    // The result is stored back into newText, so later frames find nothing left to
-                    // replace.
-                    newText = newText.Replace(breaking, System.Environment.NewLine);
+                    // newText stays the source: each frame replaces the markers afresh.
+                    string text = newText.Replace(breaking, System.Environment.NewLine);
                 // With AllCount 20 and a 50-character text, the first 20 characters plus "  ... "
                 // are passed on.
-                if (AllCount < newText.Length && AllCount != 0)
+                if (AllCount < text.Length && AllCount != 0)
                 {
                     me.text =English?
-                        Task.Translate(newText.Substring(0, AllCount) + "  ... ", LineCount):
-                        Task.StringValue(Task.Translate(newText.Substring(0, AllCount) + "  ... ", LineCount));
+                        Task.Translate(text.Substring(0, AllCount) + "  ... ", LineCount):
+                        Task.StringValue(Task.Translate(text.Substring(0, AllCount) + "  ... ", LineCount));
                 }
                 else
                 {
                     me.text = English ?
-                        Task.NewTranslate(newText, LineCount) : Task.StringValue(Task.NewTranslate(newText, LineCount));
+                        Task.NewTranslate(text, LineCount) : Task.StringValue(Task.NewTranslate(text, LineCount));
                 }
 
                 var lines = me.text.Split(new string[] { "\r\n", "\n" }, System.StringSplitOptions.None);

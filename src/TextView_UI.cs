@@ -122,16 +122,16 @@ public class TextView_UI : MonoBehaviour
                 }
                 break;
             case TextType.MultiLine:
-                newText = newText.Replace(breaking, System.Environment.NewLine);
-                if (AllCount < newText.Length && AllCount != 0)
+                string text = newText.Replace(breaking, System.Environment.NewLine);
+                if (AllCount < text.Length && AllCount != 0)
                 {
                     str =
-                       English? Task.Translate(newText.Substring(0, AllCount) + "  ... ", LineCount):Task.StringValue(Task.Translate(newText.Substring(0, AllCount) + "  ... ", LineCount));
+                       English? Task.Translate(text.Substring(0, AllCount) + "  ... ", LineCount):Task.StringValue(Task.Translate(text.Substring(0, AllCount) + "  ... ", LineCount));
                 }
                 else
                 {
                     str =
-                        English? Task.NewTranslate(newText, LineCount):Task.StringValue(Task.NewTranslate(newText, LineCount));
+                        English? Task.NewTranslate(text, LineCount):Task.StringValue(Task.NewTranslate(text, LineCount));
                 }
 
                 // Unlike TextView, this also splits on breaking, which covers the case where the

@@ -37,6 +37,17 @@ public class EditTests
         app.Run("tap Mina", "Mina NodeManager.UpdateNode");
         Assert.Equal("Changed elsewhere|it's me|1", app.Sql("SELECT Name || '|' || Description || '|' || Death FROM NodeTbl WHERE Id = 5"));
         Assert.True(GameObject.Find("Changed elsewhere/Logo/ring1/Death").activeSelf);
+        var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        culture.NumberFormat.NumberDecimalSeparator = ",";
+        System.Globalization.CultureInfo.CurrentCulture = culture;  // a phone set to a comma-decimal language
+        try
+        {
+            mina.transform.localPosition = new Vector3(1.5f, 0, 0);
+            Player.Frame();
+            app.Run("\"Changed elsewhere\" NodeManager.UpdateNode");
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture; }
+        Assert.Equal(1.5, app.Sql("SELECT X FROM NodeTbl WHERE Id = 5"));
     }
 
     [Fact]
@@ -70,6 +81,8 @@ public class EditTests
         Assert.Equal(80, Family.Node("Ali").GetComponentsInChildren<LineRenderer>()[1].positionCount);
         app.Run("tap Root/Ali/Logo/wedding");
         Assert.Equal(0L, app.Sql("SELECT PartnerId FROM NodeTbl WHERE Id = 3"));
+        app.Run("tap Root", "drag Root/Logo/wedding Mina");
+        Assert.Equal(5, Family.Node("Root").node.PartnerId);
     }
 
     [Fact]
@@ -119,6 +132,8 @@ public class EditTests
         Assert.True(Family.Node("Reza").hidden);
         app.Run("Root/Ali NodeManager.JustOpen");
         Assert.False(Family.Node("Reza").hidden);
+        app.Run("tap Root/Ali", "tap Root/Ali/Logo/add", "Root NodeManager.Close true");
+        Assert.True(Family.Node("Ali").hidden);
     }
 
     [Fact]

@@ -27,6 +27,16 @@ public class RuleTests
         Assert.Equal(3, Family.Node("Mina").node.PartnerId);
     }
 
+    [Fact]
+    public void ADragOntoNoOneIsDropped()
+    {
+        using var app = new App("INSERT INTO UserTbl (Phone, Pass) VALUES ('09121234567', 'x'); INSERT INTO TreeTbl (CreatorId) VALUES (1);" +
+            "INSERT INTO NodeTbl (TreeId, Name, isMain, Phone, Roll) VALUES (1, 'Solo', 1, '09121234567', 2);");
+        app.OpenTree();
+        app.Run("tap Solo", "drag Solo/Logo/wedding Solo");
+        Assert.Equal("", Family.Node("Solo").connectable);
+    }
+
     static T Text<T>(string text, System.Action<T> set) where T : Component
     {
         var g = new GameObject("text");
@@ -47,7 +57,9 @@ public class RuleTests
         Assert.Equal("۱۲۳ \uFEE9\uFEEE\uFEE7", Text<TextView>("", v => v.newText = "نوه ۱۲۳").GetComponent<TextMesh>().text);
         Assert.Equal("ء\uFBFD\uFEB7", Text<TextView>("", v => v.newText = "شیء").GetComponent<TextMesh>().text);
         Assert.Equal("aaa bbb\nccc ddd", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.LineCount = 7; v.newText = "aaa bbb ccc ddd"; }).GetComponent<TextMesh>().text);
-        Assert.Equal("a\n... b", Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.Line = 2; v.newText = "a|b|c"; v.breaking = "|"; }).GetComponent<TextMesh>().text);
+        var lines = Text<TextView>("", v => { v.type = TextView.TextType.MultiLine; v.English = true; v.Line = 2; v.newText = "a|b|c"; v.breaking = "|"; });
+        Assert.Equal("a\n... b", lines.GetComponent<TextMesh>().text);
+        Assert.Equal("a|b|c", lines.newText);
         var view = Text<TextView>("", v => { v.newText = "first"; v.shadow = true; });
         var shadow = new GameObject("shadow");
         shadow.transform.parent = view.transform;
@@ -72,6 +84,7 @@ public class RuleTests
         Assert.Equal("abc\ndef", view.GetComponent<Text>().text);
         Assert.Equal("abc def", like.GetComponent<Text>().text);
         Assert.Equal("آ", Text<TextView_UI>("", v => { v.English = true; v.newText = "ﺃ"; }).GetComponent<Text>().text);
+        Assert.Equal("a|b", Text<TextView_UI>("", v => { v.type = TextView_UI.TextType.MultiLine; v.English = true; v.breaking = "|"; v.newText = "a|b"; }).newText);
         view.target = null;
         view.setText("");
         Player.Frame();

@@ -6,7 +6,7 @@ public class StartTests
     [Fact]
     public void NewerVersionAsksForUpdate()
     {
-        using var app = new App("UPDATE IniTbl SET Data = '2.0'");
+        using var app = new App("UPDATE IniTbl SET Data = '1.0.1'");
         app.Run("wait 3");
         Assert.True(app.Shows("بروزرسانی جدید رسید.بروز کن!!"));
         Assert.Contains("OpenURL https://soltazo.com/download/", app.Output);

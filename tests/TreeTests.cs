@@ -34,6 +34,12 @@ public class TreeTests
         Assert.Equal("Tree", Application.loadedLevelName);
         Assert.Equal("Rad", App.Get<TextView_UI>("Tree/Content/1/Family").newText);
         Assert.Equal("Karimi", App.Get<TextView_UI>("Tree/Content/2/Family").newText);
+        App.Get<ENTree>("Tree").Open(NEN.instance.trees[0]);
+        App.Get<ENTree>("Tree").Open(NEN.instance.trees[1]);
+        Player.RunToRest();
+        Assert.Equal(1, PlayerPrefs.GetInt("SavedTree"));
+        Assert.Equal("Root", Family.Node("Root").name);
+        app.Run("Manager ENManager.Back");
         app.Run("Tree/Content/2 Button.onClick");
         Assert.Equal("Manager", Application.loadedLevelName);
         Assert.Equal(2, PlayerPrefs.GetInt("SavedTree"));
