@@ -246,12 +246,14 @@ public class ENManager : MonoBehaviour
             string f = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
             print(GetAndroidExternalStoragePath() + "/" + f);
             ES3.SaveImage(ss, GetAndroidExternalStoragePath() +"/"+ f);
+            Destroy(ss);
         }
         else
         {
             Texture2D ss = ScreenCapture.CaptureScreenshotAsTexture((int)(Camera.main.orthographicSize / 3 ));
             string f = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
             ES3.SaveImage(ss, Application.persistentDataPath + "/" + f);
+            Destroy(ss);
         }
 
         Invoke("EndScreen", 1f);

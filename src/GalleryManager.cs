@@ -56,7 +56,7 @@ public class GalleryManager : MonoBehaviour
         {
             B = (1f - t) * (1f - t) * (1f - t) * point0 + 3f * (1f - t) * (1f - t) * t * point1 + 3f * (1f - t) * t * t * point2 + t * t * t * point3;
             line.SetPosition(i, B);
-            t += (1 / (float)line.positionCount);
+            t += (1 / (float)(line.positionCount - 1));
         }
     }
     internal void setMentions()

@@ -124,6 +124,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
 
@@ -224,6 +225,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
     }
@@ -325,6 +327,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
     }
@@ -431,6 +434,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
 
@@ -504,6 +508,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
 
@@ -576,6 +581,7 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
+        www.Dispose();
         donemetod(res);
 
 

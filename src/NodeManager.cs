@@ -23,7 +23,7 @@ public class NodeManager : MonoBehaviour {
         lines = GetComponentsInChildren<LineRenderer>();
         if (node.isMain != 1)
         {
-            node.Family = node.parent ? node.parent.node.Family : "";
+            node.Family = node.parent ? node.parent.node.Family : node.Family;
         }
         BackUp.setIn(node.getJson());
     }
@@ -38,7 +38,7 @@ public class NodeManager : MonoBehaviour {
                 + 3f * (1f - t) * (1f - t) * t * point1
                 + 3f * (1f - t) * t * t * point2 + t * t * t * point3;
             line.SetPosition(i, B);
-            t += (1 / (float)line.positionCount);
+            t += (1 / (float)(line.positionCount - 1));
         }
     }
 
@@ -60,7 +60,7 @@ public class NodeManager : MonoBehaviour {
         }
         else
         {
-            lines[1].positionCount = 4;
+            lines[0].positionCount = 4;
             lines[0].SetPositions(new Vector3[4]);
         }
         if(node.PartnerId!=0 && node.partner==null)
@@ -368,8 +368,11 @@ public class NodeManager : MonoBehaviour {
             Task.Toast("باید انگشت خود را روی حلقه بکشید");
             return;
         }
-        node.partner.node.PartnerId = 0;
-        if(node.partner.node.partner)
+        if(node.partner)
+        {
+            node.partner.node.PartnerId = 0;
+        }
+        if(node.partner && node.partner.node.partner)
         {
             node.partner.node.partner = null;
         }

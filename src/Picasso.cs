@@ -90,6 +90,7 @@ public class Picasso
                 // file.
                 System.IO.File.WriteAllBytes(Application.persistentDataPath + "/" + Name, ((DownloadHandlerTexture)request.downloadHandler).data);
             }
+            request.Dispose();
             // Flag is set even when both requests failed, so this URL is not tried again until
             // Refresh.
             Flag = MediaUrl;
@@ -105,6 +106,7 @@ public class Picasso
             Flag = MediaUrl;
             run = false;
         }
+        request0.Dispose();
 
 
     }
@@ -172,6 +174,7 @@ public class Picasso
                 done(true);
 
             }
+            request.Dispose();
             run = false;
         }
         else { 
@@ -185,6 +188,7 @@ public class Picasso
             run = false;
             done(true);
         }
+        request0.Dispose();
 
     }
 
@@ -212,6 +216,7 @@ public class Picasso
             done(true);
 
         }
+        request.Dispose();
         run = false;
     }
 
@@ -241,6 +246,7 @@ public class Picasso
                 go.GetComponent<RawImage>().texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
             }
         }
+        request.Dispose();
         run = false;
     }
 }
