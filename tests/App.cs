@@ -17,6 +17,7 @@ public sealed class App : IDisposable
     readonly StringWriter output = new StringWriter();
     readonly TextWriter console = Console.Out;
     readonly RuntimePlatform platform = Application.platform;
+    readonly System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
     Server.WebServer server;
 
     public App(string seedSql = null, bool start = true)
@@ -69,6 +70,7 @@ public sealed class App : IDisposable
     {
         Console.SetOut(console);
         Application.platform = platform;
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         server.Dispose();
         Player.Reset();
         try { Directory.Delete(Dir, true); } catch (IOException) { }

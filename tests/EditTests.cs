@@ -39,14 +39,10 @@ public class EditTests
         Assert.True(GameObject.Find("Changed elsewhere/Logo/ring1/Death").activeSelf);
         var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
         culture.NumberFormat.NumberDecimalSeparator = ",";
-        System.Globalization.CultureInfo.CurrentCulture = culture;  // a phone set to a comma-decimal language
-        try
-        {
-            mina.transform.localPosition = new Vector3(1.5f, 0, 0);
-            Player.Frame();
-            app.Run("\"Changed elsewhere\" NodeManager.UpdateNode");
-        }
-        finally { System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture; }
+        System.Globalization.CultureInfo.CurrentCulture = culture;  // a phone set to a comma-decimal language; App.Dispose puts it back
+        mina.transform.localPosition = new Vector3(1.5f, 0, 0);
+        Player.Frame();
+        app.Run("\"Changed elsewhere\" NodeManager.UpdateNode");
         Assert.Equal(1.5, app.Sql("SELECT X FROM NodeTbl WHERE Id = 5"));
     }
 
