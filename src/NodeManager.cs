@@ -371,10 +371,10 @@ public class NodeManager : MonoBehaviour {
         if(node.partner)
         {
             node.partner.node.PartnerId = 0;
-        }
-        if(node.partner && node.partner.node.partner)
-        {
-            node.partner.node.partner = null;
+            if(node.partner.node.partner)
+            {
+                node.partner.node.partner = null;
+            }
         }
         if(node.partner)
         {
