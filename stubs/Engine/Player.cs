@@ -102,10 +102,7 @@ namespace UnityEngine
         {
             pendingLevel = null;
             foreach (var g in objects.Where(g => g.transform.parent == null && !g.keep).ToArray())
-            {
-                g.transform.parent?.children.Remove(g.transform);
                 Kill(g);
-            }
             if (!scenes.TryGetValue(name, out var build)) throw new ArgumentException("no scene " + name);
             level = scenes.Keys.First(k => k.Equals(name, StringComparison.OrdinalIgnoreCase));
             var before = objects.ToList();

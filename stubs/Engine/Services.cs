@@ -210,7 +210,8 @@ namespace UnityEngine
             var png = new MemoryStream();
             png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
             var header = new MemoryStream();
-            foreach (var v in new[] { width, height }) header.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+            header.Write(BigEndian((uint)width));
+            header.Write(BigEndian((uint)height));
             header.Write(new byte[] { 8, 6, 0, 0, 0 });
             Chunk(png, "IHDR", header.ToArray());
             var pixels = new MemoryStream();
@@ -231,10 +232,12 @@ namespace UnityEngine
                 for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
             }
             crc ^= 0xFFFFFFFF;
-            foreach (var v in new[] { (uint)body.Length }) s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+            s.Write(BigEndian((uint)body.Length));
             s.Write(typed);
-            s.Write(new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
+            s.Write(BigEndian(crc));
         }
+
+        static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
     }
 
     public static class ScreenCapture
