@@ -77,16 +77,16 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
 
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") == 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") == 200)
                 {
-                    JSONObject mydata = mying.GetField("data");
+                    JSONObject mydata = answer.GetField("data");
 
 
                     NEN.instance.trees.Clear();
@@ -105,7 +105,7 @@ public class NWebService : MonoBehaviour
                 }
                 else
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
 
 
@@ -178,16 +178,16 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
 
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") == 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") == 200)
                 {
-                    JSONObject mydata = mying.GetField("data");
+                    JSONObject mydata = answer.GetField("data");
 
                     if (isObject)
                     {
@@ -206,7 +206,7 @@ public class NWebService : MonoBehaviour
                 }
                 else
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
 
 
@@ -279,17 +279,17 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
                 print(recievedJson);
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") == 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") == 200)
                 {
-                    print(mying.ToString());
-                    JSONObject mydata = mying.GetField("data");
+                    print(answer.ToString());
+                    JSONObject mydata = answer.GetField("data");
 
                     if (isObject)
                     {
@@ -308,7 +308,7 @@ public class NWebService : MonoBehaviour
                 }
                 else
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
 
 
@@ -388,16 +388,16 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
 
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") == 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") == 200)
                 {
-                    JSONObject mydata = mying.GetField("data");
+                    JSONObject mydata = answer.GetField("data");
                     if (isObject)
                     {
                         res.obj.Add(mydata);
@@ -415,7 +415,7 @@ public class NWebService : MonoBehaviour
                 }
                 else
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
 
 
@@ -482,16 +482,16 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
 
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") != 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") != 200)
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
                 }
             }
@@ -555,16 +555,16 @@ public class NWebService : MonoBehaviour
             res.result = Classes.Result.Error.ERROR_Result;
         }
 
-        if (recievedJson.ToString().Length > 3)
+        if (recievedJson.Length > 3)
         {
 
             try
             {
 
-                JSONObject mying = new JSONObject(recievedJson);
-                if (mying.GetInt("status") != 200)
+                JSONObject answer = new JSONObject(recievedJson);
+                if (answer.GetInt("status") != 200)
                 {
-                    res.message = mying.GetString("message");
+                    res.message = answer.GetString("message");
                     res.result = Classes.Result.Error.ERROR_Result;
                 }
             }
