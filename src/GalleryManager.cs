@@ -61,9 +61,9 @@ public class GalleryManager : MonoBehaviour
     }
     internal void setMentions()
     {
-        foreach (var nodeJson in Mentions)
+        foreach (var mention in Mentions)
         {
-            nodeJson.gameObject.SetActive(false);
+            mention.gameObject.SetActive(false);
         }
         for (int i = 0; i < gallery.Mentions.Count; i++)
         {
@@ -93,9 +93,9 @@ public class GalleryManager : MonoBehaviour
     }
     public void OpenText()
     {
-        var newText = Instantiate(ENManager.instance.galleryTextP,ENManager.instance.ui.transform);
-        newText.gameObject.SetActive(true);
-        newText.init(this);
+        var textSubmit = Instantiate(ENManager.instance.galleryTextP,ENManager.instance.ui.transform);
+        textSubmit.gameObject.SetActive(true);
+        textSubmit.init(this);
     }
     void Update()
     {
@@ -129,16 +129,16 @@ public class GalleryManager : MonoBehaviour
         }
         if (connectable.Length > 0)
         {
-            Vector3 ray = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0f));
-            ray = new Vector3(ray.x, ray.y, 0);
+            Vector3 pointer = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0f));
+            pointer = new Vector3(pointer.x, pointer.y, 0);
             if (Input.GetMouseButton(0))
             {
-                Transform from = transform.Find("Logo/add").transform;
+                Transform from = transform.Find("Logo/add");
                 Vector3[] points = new Vector3[4];
                 points[0] = new Vector3(from.position.x, from.position.y,0.1f);
-                points[2] = new Vector3(ray.x, (from.position.y + ray.y) / 2,  0.1f);
-                points[1] = new Vector3(from.position.x, (from.position.y + ray.y) / 2, 0.1f);
-                points[3] = new Vector3(ray.x, ray.y,  0.1f);
+                points[2] = new Vector3(pointer.x, (from.position.y + pointer.y) / 2,  0.1f);
+                points[1] = new Vector3(from.position.x, (from.position.y + pointer.y) / 2, 0.1f);
+                points[3] = new Vector3(pointer.x, pointer.y,  0.1f);
                 DrawCubicBezierCurve(lines[1], points[0], points[1], points[2], points[3]);
             }
             else
@@ -153,21 +153,21 @@ public class GalleryManager : MonoBehaviour
                 if (array.Length > 0)
                 {
                     var distance = Mathf.Infinity;
-                    var position = ray;
-                    GameObject go = null;
-                    foreach (GameObject go2 in array)
+                    var position = pointer;
+                    GameObject closest = null;
+                    foreach (GameObject candidate in array)
                     {
-                        Vector3 diff = go2.transform.position - position;
+                        Vector3 diff = candidate.transform.position - position;
                         var curDistance = diff.sqrMagnitude;
-                        if (curDistance < distance && go2 != this.gameObject)
+                        if (curDistance < distance && candidate != this.gameObject)
                         {
-                            go = go2;
+                            closest = candidate;
                             distance = curDistance;
                         }
                     }
-                    if (Vector3.Distance(go.transform.position, position) < 1f)
+                    if (Vector3.Distance(closest.transform.position, position) < 1f)
                     {
-                        var nodeManager = go.GetComponentInChildren<NodeManager>();
+                        var nodeManager = closest.GetComponentInChildren<NodeManager>();
 
                         for (int k = 0; k < gallery.Mentions.Count; k++)
                         {
@@ -178,7 +178,7 @@ public class GalleryManager : MonoBehaviour
                                 return;
                             }
                         }
-                        print(go.name + " Connected! " + connectable + " from " + this.name);
+                        print(closest.name + " Connected! " + connectable + " from " + this.name);
                         gallery.X = transform.localPosition.x;
                         gallery.Y = transform.localPosition.y;
                         gallery.Mentions.Add(nodeManager.node.Id);
@@ -215,13 +215,13 @@ public class GalleryManager : MonoBehaviour
         transform.Find("Image/text").gameObject.SetActive(transform.Find("Image").eulerAngles.y > 90f);
         if (transform.Find("Image").eulerAngles.y > 90f)
         {
-            transform.Find("Image").transform.localScale = new Vector3(1f, transform.Find("Image").transform.localScale.y, transform.Find("Image").transform.localScale.z);
+            transform.Find("Image").localScale = new Vector3(1f, transform.Find("Image").localScale.y, transform.Find("Image").localScale.z);
             transform.Find("Image/text/edit").gameObject.SetActive(isedit);
             transform.Find("Image/text/text").GetComponent<TextView>().newText = gallery.Description;
         }
         else
         {
-            transform.Find("Image").transform.localScale = new Vector3(gallery.W, transform.Find("Image").transform.localScale.y, transform.Find("Image").transform.localScale.z);
+            transform.Find("Image").localScale = new Vector3(gallery.W, transform.Find("Image").localScale.y, transform.Find("Image").localScale.z);
         }
         if (Task.IsObjectVisible(transform.Find("Image").GetComponent<MeshRenderer>()) && Task.IsTextValid(gallery.Image))
         {
@@ -344,10 +344,10 @@ public class GalleryManager : MonoBehaviour
     }
     string getChanges()
     {
-        var temp = "";
+        var changes = "";
         if(!BackUp.Mentions.ToString().Equals(gallery.Mentions.ToString()))
         {
-            temp = temp + "Mention =N'" + gallery.Mentions.ToString() + "',";
+            changes = changes + "Mention =N'" + gallery.Mentions.ToString() + "',";
             foreach (var item in Mentions)
             {
                 if (item.nodeManager && item.gameObject.activeSelf && item.nodeManager.node.UserId > 0)
@@ -358,15 +358,15 @@ public class GalleryManager : MonoBehaviour
         }
         if (!BackUp.Description.Equals(gallery.Description))
         {
-            temp = temp + "Description =N'" + SqlText(gallery.Description) + "',";
+            changes = changes + "Description =N'" + SqlText(gallery.Description) + "',";
         }
         if (!BackUp.ParentId.Equals(gallery.ParentId))
         {
-            temp = temp + "ParentId =" + gallery.ParentId + ",";
+            changes = changes + "ParentId =" + gallery.ParentId + ",";
         }
         if (!BackUp.Active.Equals(gallery.Active))
         {
-            temp = temp + "Active =" + gallery.Active + ",";
+            changes = changes + "Active =" + gallery.Active + ",";
             if (gallery.Active == 0)
             {
                 ENManager.instance.SendPush(ENManager.instance.MyNode.Name + " " + ENManager.instance.MyNode.Family + " عکسی از گالری حذف کرد ");
@@ -374,19 +374,19 @@ public class GalleryManager : MonoBehaviour
         }
         if (!BackUp.Image.Equals(gallery.Image))
         {
-            temp = temp + "Image =N'" + SqlText(gallery.Image) + "',";
+            changes = changes + "Image =N'" + SqlText(gallery.Image) + "',";
         }
         if (!BackUp.X.Equals(gallery.X))
         {
-            temp = temp + "X =" + gallery.X.ToString(CultureInfo.InvariantCulture) + ",";
+            changes = changes + "X =" + gallery.X.ToString(CultureInfo.InvariantCulture) + ",";
         }
         if (!BackUp.W.Equals(gallery.W))
         {
-            temp = temp + "W =" + gallery.W.ToString(CultureInfo.InvariantCulture) + ",";
+            changes = changes + "W =" + gallery.W.ToString(CultureInfo.InvariantCulture) + ",";
         }
-        temp = temp + "Y =" + gallery.Y.ToString(CultureInfo.InvariantCulture);
-        print("save " + temp);
-        return temp;
+        changes = changes + "Y =" + gallery.Y.ToString(CultureInfo.InvariantCulture);
+        print("save " + changes);
+        return changes;
     }
     private void jobs(Result res)
     {

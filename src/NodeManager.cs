@@ -94,21 +94,21 @@ public class NodeManager : MonoBehaviour {
         #endregion
         if (connectable.Length>0)
         {
-            var scr = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
-            Vector3 ss = new Vector3(scr.x, scr.y, 0);
+            var worldPoint = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+            Vector3 pointer = new Vector3(worldPoint.x, worldPoint.y, 0);
 
             if (Input.GetMouseButton(0))
             {
-                Transform ts = transform.Find("Logo/cut").transform;
+                Transform handle = transform.Find("Logo/cut");
                 if (connectable.Contains("wedding"))
                 {
-                    ts = transform.Find("Logo/wedding").transform;
+                    handle = transform.Find("Logo/wedding");
                 }
                 Vector3[] points = new Vector3[4];
-                points[0] = new Vector3(ts.position.x, ts.position.y, .1f);
-                points[2] = new Vector3(ss.x, (ts.position.y + ss.y) / 2, .1f);
-                points[1] = new Vector3(ts.position.x, (ts.position.y + ss.y) / 2, .1f);
-                points[3] = new Vector3(ss.x, ss.y, .1f);
+                points[0] = new Vector3(handle.position.x, handle.position.y, .1f);
+                points[2] = new Vector3(pointer.x, (handle.position.y + pointer.y) / 2, .1f);
+                points[1] = new Vector3(handle.position.x, (handle.position.y + pointer.y) / 2, .1f);
+                points[3] = new Vector3(pointer.x, pointer.y, .1f);
                 if (connectable.Contains("wedding"))
                 {
                     DrawCubicBezierCurve(lines[1], points[0], points[1], points[2], points[3]);
@@ -140,7 +140,7 @@ public class NodeManager : MonoBehaviour {
                 {
                     GameObject closestRessource = null;
                     var distance = Mathf.Infinity;
-                    var position = ss;
+                    var position = pointer;
 
                     foreach (GameObject res in clicked)
                     {
@@ -154,7 +154,7 @@ public class NodeManager : MonoBehaviour {
                         }
                     }
 
-                    if (closestRessource && Vector3.Distance(closestRessource.transform.position, ss) < 1)
+                    if (closestRessource && Vector3.Distance(closestRessource.transform.position, pointer) < 1)
                     {
                         NodeManager nd = closestRessource.GetComponentInChildren<NodeManager>();
 
@@ -509,21 +509,21 @@ public class NodeManager : MonoBehaviour {
     public void UpdateNode()
     {
         if (NEN.instance.Loading.activeSelf) return;
-        InputField Outpp =transform.Find("Logo/Edit/Name").GetComponentInChildren<InputField>();
+        InputField nameInput =transform.Find("Logo/Edit/Name").GetComponentInChildren<InputField>();
         
         if (node.Id == 0)
         {
-            node.Name = Outpp.text;
+            node.Name = nameInput.text;
         }
         
         if (!Task.IsTextValid(node.Name) || node.Name.Length<3)
         {
             Task.Toast("نام برای فرد انتخاب کنید!");
             ENManager.instance.target = this;
-            Outpp.Select();
-            Outpp.ActivateInputField();
-            EventSystem.current.SetSelectedGameObject(Outpp.gameObject, null);
-            Outpp.OnPointerClick(new PointerEventData(EventSystem.current));
+            nameInput.Select();
+            nameInput.ActivateInputField();
+            EventSystem.current.SetSelectedGameObject(nameInput.gameObject, null);
+            nameInput.OnPointerClick(new PointerEventData(EventSystem.current));
             return;
         }
         NEN.instance.Loading.gameObject.SetActive(true);
@@ -542,7 +542,7 @@ public class NodeManager : MonoBehaviour {
             obj.Add("where", " Id=" + node.Id);
         }
         obj.Add("select", " Top 1 *,(select Id from UserTbl where A.Phone=Phone and Active=1) as UserId ");
-        StartCoroutine(NEN.instance.WS.UpdateItem(obj, new NWebService.DataRecievedDelegate(jobs)));
+        StartCoroutine(NEN.instance.WS.UpdateItem(obj, jobs));
     }
 
     private string getChanges()
@@ -640,14 +640,14 @@ public class NodeManager : MonoBehaviour {
                 if(n.Id==0) {flag=true;ENManager.instance.target = n.place;break;}
             }
         if(flag)return;
-        Classes.Node SecondNode = new Classes.Node(node,"clone");
+        Classes.Node child = new Classes.Node(node,"clone");
         NodeManager nd = Instantiate(ENManager.instance.NodeP);
-        nd.init(SecondNode,node.place);
+        nd.init(child,node.place);
         nd.done=false;
         nd.node.place.transform.parent = node.place.transform;
         nd.SetTarget();
-        node.nodes.Add(SecondNode);
-        ENManager.instance.preNodes.Add(SecondNode);
+        node.nodes.Add(child);
+        ENManager.instance.preNodes.Add(child);
         nd.UpdateNode();
         HintSystem.instance.Done(4);
     }
@@ -721,6 +721,6 @@ public class NodeManager : MonoBehaviour {
         obj.Add("model", "UserTbl as A");
         obj.Add("where", " Phone=N'"+Escape(node.Phone)+"' order by Id ");
         obj.Add("select", "*");
-        StartCoroutine(NEN.instance.WS.Select(obj, new NWebService.DataRecievedDelegate(jobs)));
+        StartCoroutine(NEN.instance.WS.Select(obj, jobs));
     }
 }
