@@ -7,8 +7,8 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 
 /// <summary>
-/// Loads one picture per instance. Flag holds the last URL that was handled and run blocks a second
-/// load while one is in flight. Refresh clears both so the same URL can load again.
+/// Loads one picture per instance. loadedUrl holds the last URL that was handled and run blocks a
+/// second load while one is in flight. Refresh clears both so the same URL can load again.
 /// </summary>
 public class Picasso 
 {
@@ -24,7 +24,7 @@ public class Picasso
     {
         // Returns early when the URL was already handled or a download is running, so repeated
         // calls start at most one coroutine.
-        if (!Task.IsTextValid(url) || Flag.Equals(url) || run)
+        if (!Task.IsTextValid(url) || loadedUrl.Equals(url) || run)
         {
             return;
         }
@@ -41,7 +41,7 @@ public class Picasso
     /// </summary>
     public void Load(MonoBehaviour Context, string url,Done done)
     {
-        if (!Task.IsTextValid(url) || Flag.Equals(url)|| run)
+        if (!Task.IsTextValid(url) || loadedUrl.Equals(url)|| run)
         {
             return;
         }
@@ -49,11 +49,11 @@ public class Picasso
         run = true;
     }
 
-    string Flag = "";
+    string loadedUrl = "";
 
     internal void Refresh()
     {
-        Flag = "";
+        loadedUrl = "";
         run = false;
     }
 
@@ -64,13 +64,13 @@ public class Picasso
     /// </summary>
     IEnumerator DownloadImage(string MediaUrl)
     {
-        var sem = MediaUrl.Split('/');
-        var Name = sem[sem.Length - 1];
-        UnityWebRequest request0 = UnityWebRequestTexture.GetTexture(Application.persistentDataPath + "/" + Name);
-        yield return request0.SendWebRequest();
-        if (request0.isNetworkError || request0.isHttpError)
+        var parts = MediaUrl.Split('/');
+        var Name = parts[parts.Length - 1];
+        UnityWebRequest localRequest = UnityWebRequestTexture.GetTexture(Application.persistentDataPath + "/" + Name);
+        yield return localRequest.SendWebRequest();
+        if (localRequest.isNetworkError || localRequest.isHttpError)
         {
-            Debug.Log(request0.error);
+            Debug.Log(localRequest.error);
             UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl);
             yield return request.SendWebRequest();
             if (request.isNetworkError || request.isHttpError)
@@ -84,29 +84,27 @@ public class Picasso
                     Raw.texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
                 }
                 texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
-                sem = MediaUrl.Split('/');
-                Name = sem[sem.Length - 1];
                 // Stores the downloaded bytes as received, so the next load reads back the same
                 // file.
-                System.IO.File.WriteAllBytes(Application.persistentDataPath + "/" + Name, ((DownloadHandlerTexture)request.downloadHandler).data);
+                File.WriteAllBytes(Application.persistentDataPath + "/" + Name, ((DownloadHandlerTexture)request.downloadHandler).data);
             }
             request.Dispose();
-            // Flag is set even when both requests failed, so this URL is not tried again until
-            // Refresh.
-            Flag = MediaUrl;
+            // loadedUrl is set even when both requests failed, so this URL is not tried again
+            // until Refresh.
+            loadedUrl = MediaUrl;
             run = false;
         }
         else
         {
             if (Raw)
             {
-                Raw.texture = ((DownloadHandlerTexture)request0.downloadHandler).texture;
+                Raw.texture = ((DownloadHandlerTexture)localRequest.downloadHandler).texture;
             }
-            texture = ((DownloadHandlerTexture)request0.downloadHandler).texture;
-            Flag = MediaUrl;
+            texture = ((DownloadHandlerTexture)localRequest.downloadHandler).texture;
+            loadedUrl = MediaUrl;
             run = false;
         }
-        request0.Dispose();
+        localRequest.Dispose();
 
 
     }
@@ -115,7 +113,7 @@ public class Picasso
 
     public void Load(MonoBehaviour Context, GameObject gm, string url)
     {
-        if (!Task.IsTextValid(url) || Flag.Equals(url) || run)
+        if (!Task.IsTextValid(url) || loadedUrl.Equals(url) || run)
         {
             return;
         }
@@ -127,7 +125,7 @@ public class Picasso
 
     public void Load(MonoBehaviour Context, GameObject gm, string url, Done done)
     {
-        if (!Task.IsTextValid(url) || Flag.Equals(url) || run)
+        if (!Task.IsTextValid(url) || loadedUrl.Equals(url) || run)
         {
             return;
         }
@@ -139,17 +137,17 @@ public class Picasso
 
     /// <summary>
     /// Uses the same local-copy-first flow as DownloadImage, but for a MeshRenderer. On every path
-    /// done is called exactly once, and Flag is set only on success.
+    /// done is called exactly once, and loadedUrl is set only on success.
     /// </summary>
     IEnumerator DownloadMaterial(string MediaUrl,Done done)
     {
-        var sem = MediaUrl.Split('/');
-        var Name = sem[sem.Length - 1];
-        UnityWebRequest request0 = UnityWebRequestTexture.GetTexture(Application.persistentDataPath + "/" + Name);
-        yield return request0.SendWebRequest();
-        if (request0.isNetworkError || request0.isHttpError)
+        var parts = MediaUrl.Split('/');
+        var Name = parts[parts.Length - 1];
+        UnityWebRequest localRequest = UnityWebRequestTexture.GetTexture(Application.persistentDataPath + "/" + Name);
+        yield return localRequest.SendWebRequest();
+        if (localRequest.isNetworkError || localRequest.isHttpError)
         {
-            Debug.Log(request0.error);
+            Debug.Log(localRequest.error);
             UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl);
             yield return request.SendWebRequest();
             if (request.isNetworkError || request.isHttpError)
@@ -159,7 +157,7 @@ public class Picasso
             }
             else
             {
-                Flag = MediaUrl;
+                loadedUrl = MediaUrl;
                 if (go)
                 {
                     // Renderer.material gives this renderer its own material instance, so objects
@@ -168,9 +166,7 @@ public class Picasso
 
                 }
                 texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
-                sem = MediaUrl.Split('/');
-                Name = sem[sem.Length - 1];
-                System.IO.File.WriteAllBytes(Application.persistentDataPath + "/" + Name, ((DownloadHandlerTexture)request.downloadHandler).data);
+                File.WriteAllBytes(Application.persistentDataPath + "/" + Name, ((DownloadHandlerTexture)request.downloadHandler).data);
                 done(true);
 
             }
@@ -178,17 +174,17 @@ public class Picasso
             run = false;
         }
         else { 
-        Flag = MediaUrl;
+        loadedUrl = MediaUrl;
         if (go)
         {
-            go.GetComponent<MeshRenderer>().material.mainTexture = ((DownloadHandlerTexture)request0.downloadHandler).texture;
+            go.GetComponent<MeshRenderer>().material.mainTexture = ((DownloadHandlerTexture)localRequest.downloadHandler).texture;
 
         }
-            texture = ((DownloadHandlerTexture)request0.downloadHandler).texture;
+            texture = ((DownloadHandlerTexture)localRequest.downloadHandler).texture;
             run = false;
             done(true);
         }
-        request0.Dispose();
+        localRequest.Dispose();
 
     }
 
@@ -206,7 +202,7 @@ public class Picasso
         }
         else
         {
-            Flag = MediaUrl;
+            loadedUrl = MediaUrl;
             if (go)
             {
                 go.GetComponent<MeshRenderer>().material.mainTexture = ((DownloadHandlerTexture)request.downloadHandler).texture;
@@ -222,7 +218,7 @@ public class Picasso
 
     /// <summary>
     /// Has no local copy and no callback. It uses the MeshRenderer if present, otherwise a RawImage
-    /// on the same object. Flag is set only on success, so a failed URL can be retried.
+    /// on the same object. loadedUrl is set only on success, so a failed URL can be retried.
     /// </summary>
     IEnumerator DownloadMaterial(string MediaUrl)
     {
@@ -235,7 +231,7 @@ public class Picasso
         }
         else
         {
-            Flag = MediaUrl;
+            loadedUrl = MediaUrl;
             if (go.GetComponent<MeshRenderer>())
             {
                 go.GetComponent<MeshRenderer>().material.mainTexture = ((DownloadHandlerTexture)request.downloadHandler).texture;
