@@ -242,18 +242,18 @@ public class ENManager : MonoBehaviour
         if (Application.platform == RuntimePlatform.Android)
         {
             
-            Texture2D ss = ScreenCapture.CaptureScreenshotAsTexture((int)(Camera.main.orthographicSize / 3 ));
-            string f = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
-            print(GetAndroidExternalStoragePath() + "/" + f);
-            ES3.SaveImage(ss, GetAndroidExternalStoragePath() +"/"+ f);
-            Destroy(ss);
+            Texture2D screenshot = ScreenCapture.CaptureScreenshotAsTexture((int)(Camera.main.orthographicSize / 3 ));
+            string fileName = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
+            print(GetAndroidExternalStoragePath() + "/" + fileName);
+            ES3.SaveImage(screenshot, GetAndroidExternalStoragePath() +"/"+ fileName);
+            Destroy(screenshot);
         }
         else
         {
-            Texture2D ss = ScreenCapture.CaptureScreenshotAsTexture((int)(Camera.main.orthographicSize / 3 ));
-            string f = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
-            ES3.SaveImage(ss, Application.persistentDataPath + "/" + f);
-            Destroy(ss);
+            Texture2D screenshot = ScreenCapture.CaptureScreenshotAsTexture((int)(Camera.main.orthographicSize / 3 ));
+            string fileName = "Senobar_" + Time.time.ToString().Replace(".", "") + ".png";
+            ES3.SaveImage(screenshot, Application.persistentDataPath + "/" + fileName);
+            Destroy(screenshot);
         }
 
         Invoke("EndScreen", 1f);
@@ -317,15 +317,15 @@ public class ENManager : MonoBehaviour
         }
         if (create)
             return;
-        Classes.Node newA = new Classes.Node();
+        Classes.Node newNode = new Classes.Node();
         NodeManager x = Instantiate(instance.NodeP, new Vector3(transform.position.x, transform.position.y, instance.NodeP.transform.position.z), instance.NodeP.transform.rotation);
 
-        newA.X = transform.position.x;
-        newA.Y = transform.position.y;
-        x.init(newA,null);
+        newNode.X = transform.position.x;
+        newNode.Y = transform.position.y;
+        x.init(newNode,null);
         x.done = false;
         x.SetTarget();
-        instance.preNodes.Add(newA);
+        instance.preNodes.Add(newNode);
         x.UpdateNode();
     }
     public void Find()
@@ -345,7 +345,7 @@ public class ENManager : MonoBehaviour
         currentActivity.Call("startActivity", intentObject);
         HintSystem.instance.Done(6);
     }
-    internal void SendPush(string v2)
+    internal void SendPush(string message)
     {
         if (Application.platform == RuntimePlatform.Android)
         {
@@ -353,16 +353,16 @@ public class ENManager : MonoBehaviour
             {
                 if (item.UserId > 0 && item.Id != MyNode.Id)
                 {
-                    PushPole.PushPole.SendSimpleNotifToUser(item.Key, " صنوبر " + NEN.instance.SelectedTree.Family, v2);
+                    PushPole.PushPole.SendSimpleNotifToUser(item.Key, " صنوبر " + NEN.instance.SelectedTree.Family, message);
                 }
             }
         }
     }
-    internal void SendPush(string key,string v2)
+    internal void SendPush(string key,string message)
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-                PushPole.PushPole.SendSimpleNotifToUser(key, " صنوبر " + NEN.instance.SelectedTree.Family, v2);
+                PushPole.PushPole.SendSimpleNotifToUser(key, " صنوبر " + NEN.instance.SelectedTree.Family, message);
         }
     }
     public void ShowMessage(string s)

@@ -68,7 +68,7 @@ public class ENTree : MonoBehaviour
                         column_values.Add("where", " Active=1 and TreeId=" + NEN.instance.SelectedTree.Id + " order by Id ");
                         column_values.Add("select", "*");
 
-                        StartCoroutine(NEN.instance.WS.Select(column_values, jobs2, false));
+                        StartCoroutine(NEN.instance.WS.Select(column_values, galleryJobs, false));
                         return;
 
                     }
@@ -87,7 +87,7 @@ public class ENTree : MonoBehaviour
             res = new Classes.Result();
         }
     }
-    void jobs2(Classes.Result res)
+    void galleryJobs(Classes.Result res)
     {
         if (res.result != Classes.Result.Error.None)
         {

@@ -70,7 +70,7 @@ public class NSplash : MonoBehaviour
 
     void jobs(Classes.Result res)
         {
-            if (!res.result.ToString().Equals(Classes.Result.Error.None.ToString()))
+            if (res.result != Classes.Result.Error.None)
             {
 
                 switch (res.result)
@@ -118,8 +118,8 @@ public class NSplash : MonoBehaviour
             version.newText = " نسخه "+Application.version;
         }
 
-    public void OpenUrl(string ur)
+    public void OpenUrl(string url)
     {
-        Application.OpenURL(ur);
+        Application.OpenURL(url);
     }
 }
