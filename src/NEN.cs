@@ -9,11 +9,7 @@ using UnityEngine.EventSystems;
 using System;
 using static Classes;
 
-#if UNITY_ANDROID && !UNITY_EDITOR
 using UnityEngine.XR;
-#else
-using UnityEngine.XR;
-#endif
 
 public class NEN : MonoBehaviour
 {
@@ -75,12 +71,11 @@ public class NEN : MonoBehaviour
         {
             try
             {
-                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                 AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");
                 AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
-                string android_id = secure.CallStatic<string>("getString", contentResolver, "android_id");
-                AndroidID = android_id;
+                AndroidID = secure.CallStatic<string>("getString", contentResolver, "android_id");
             }
             catch { }
         }
@@ -106,16 +101,16 @@ public class NEN : MonoBehaviour
         {
             AndroidRuntimePermissions.RequestPermission("android.permission.READ_EXTERNAL_STORAGE");
         }
-        bool b = false;
-        foreach (var i in VRLevels)
+        bool vrLevel = false;
+        foreach (var level in VRLevels)
         {
-            if (Application.loadedLevelName.ToLower().Equals(i.ToLower()))
+            if (Application.loadedLevelName.ToLower().Equals(level.ToLower()))
             {
-                b = true;
+                vrLevel = true;
                 break;
             }
         }
-        if (b)
+        if (vrLevel)
         {
             if (Screen.orientation != ScreenOrientation.LandscapeLeft)
                 Screen.orientation = ScreenOrientation.LandscapeLeft;
@@ -124,16 +119,16 @@ public class NEN : MonoBehaviour
         {
             if (!eventSystem)
             {
-                GameObject EventSystem = Instantiate(Resources.Load<GameObject>("Perfeb/EventSystem"));
-                eventSystem = EventSystem.GetComponent<UnityEngine.EventSystems.EventSystem>();
+                GameObject eventSystemObject = Instantiate(Resources.Load<GameObject>("Perfeb/EventSystem"));
+                eventSystem = eventSystemObject.GetComponent<EventSystem>();
             }
         }
 
     }
 
-    internal void LoadLevel(string v)
+    internal void LoadLevel(string level)
     {
-        Application.LoadLevel(v);
+        Application.LoadLevel(level);
     }
 
     internal void Print(string txt)
@@ -229,11 +224,11 @@ public class NEN : MonoBehaviour
         MessageNeed.gameObject.SetActive(false);
     }
 
-    internal void ShowMessage(string s, int u, int n)
+    internal void ShowMessage(string s, int people, int users)
     {
         MessageNeed.transform.Find("pop/Description").GetComponent<TextView_UI>().newText = s;
-        MessageNeed.transform.Find("pop/User").GetComponent<TextView_UI>().newText = n + " کاربر دیگر مورد نیاز ";
-        MessageNeed.transform.Find("pop/Node").GetComponent<TextView_UI>().newText = u + " نفر دیگر مورد نیاز ";
+        MessageNeed.transform.Find("pop/User").GetComponent<TextView_UI>().newText = users + " کاربر دیگر مورد نیاز ";
+        MessageNeed.transform.Find("pop/Node").GetComponent<TextView_UI>().newText = people + " نفر دیگر مورد نیاز ";
         MessageNeed.gameObject.SetActive(true);
         Message.gameObject.SetActive(false);
     }
