@@ -50,8 +50,8 @@ public class CameraManager : MonoBehaviour
         Camera camera = GetComponent<Camera>();
         if (ENManager.instance.target)
         {
-            // Only entries with an empty connectable array are followed; with any connectable,
-            // pan() also returns early, so the camera stays put.
+            // Only entries with an empty connectable are followed; with any connectable, pan()
+            // also returns early, so the camera stays put.
             if (ENManager.instance.target.connectable.Length == 0)
             {
                 if (anim)
@@ -86,7 +86,7 @@ public class CameraManager : MonoBehaviour
     void pan()
     {
         // Touch panning is suppressed while input is blocked, a card is selected, or a followed
-        // target has connectables.
+        // target has a connectable.
         if (!Allow || ENManager.instance.Selected || ENManager.instance.SelectedGallery ||
             (ENManager.instance.target && ENManager.instance.target.connectable.Length > 0) ||
             (ENManager.instance.galleryTarget && ENManager.instance.galleryTarget.connectable.Length > 0))
@@ -135,8 +135,8 @@ public class CameraManager : MonoBehaviour
             float newTouchDistance = newTouchVector.magnitude;
 
             // Shifts the camera by the old midpoint's offset from screen centre before zooming.
-            // Line 139 undoes this with the new midpoint, so the point under the fingers stays
-            // put.
+            // The shift after the zoom undoes this with the new midpoint, so the point under the
+            // fingers stays put.
             transform.position += transform.TransformDirection((Vector2)((oldTouchPositions[0] + oldTouchPositions[1] - screen) * GetComponent<Camera>().orthographicSize / screen.y));
             // The size is clamped to roughly 3..13 by snapping back when outside that range. The
             // snap values lie just inside the range so the next pinch can scale again.
@@ -169,8 +169,8 @@ public class CameraManager : MonoBehaviour
     /// <summary>
     /// Called from UI to block or allow panning. The Block object is shown whenever Allow is false.
     /// </summary>
-    public void cancelcrop(bool b)
+    public void cancelcrop(bool allow)
     {
-        Allow = b;
+        Allow = allow;
     }
 }

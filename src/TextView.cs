@@ -67,23 +67,23 @@ public class TextView : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        Transform value = transform.Find("shadow");
-        if (shadow && value)
+        Transform shadowView = transform.Find("shadow");
+        if (shadow && shadowView)
         {
-            value.gameObject.SetActive(true);
+            shadowView.gameObject.SetActive(true);
             if (materialshadow)
             {
-                value.GetComponent<Renderer>().material.color = value.GetComponent<TextMesh>().color;
+                shadowView.GetComponent<Renderer>().material.color = shadowView.GetComponent<TextMesh>().color;
             }
-            value.GetComponent<TextView>().newText = newText;
+            shadowView.GetComponent<TextView>().newText = newText;
 
         }
         else
         {
-            if (value)
+            if (shadowView)
             {
 
-                transform.Find("shadow").gameObject.SetActive(false);
+                shadowView.gameObject.SetActive(false);
             }
 
         }
@@ -218,7 +218,7 @@ public class TextView : MonoBehaviour
     {
         if (Task.IsTextValid(txt.ToString()))
         {
-            newText = (txt).ToString();
+            newText = txt.ToString();
         }
         else
         {

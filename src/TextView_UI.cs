@@ -79,23 +79,23 @@ public class TextView_UI : MonoBehaviour
         }
         // str carries the formatted output, and newText stays the source.
         string str = newText;
-        foreach (var val in text_likes)
+        foreach (var like in text_likes)
         {
-            val.newText = newText;
+            like.newText = newText;
         }
-            Transform value = transform.Find("shadow");
-        if (shadow && value)
+            Transform shadowView = transform.Find("shadow");
+        if (shadow && shadowView)
         {
-            value.gameObject.SetActive(true);
-            value.GetComponent<TextView_UI>().newText = newText;
+            shadowView.gameObject.SetActive(true);
+            shadowView.GetComponent<TextView_UI>().newText = newText;
 
         }
         else
         {
-            if (value)
+            if (shadowView)
             {
 
-                transform.Find("shadow").gameObject.SetActive(false);
+                shadowView.gameObject.SetActive(false);
             }
 
         }
@@ -203,7 +203,7 @@ public class TextView_UI : MonoBehaviour
     {
         if (Task.IsTextValid(txt.ToString()))
         {
-            newText = (txt).ToString();
+            newText = txt.ToString();
         }
         else
         {
