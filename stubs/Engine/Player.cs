@@ -96,7 +96,6 @@ namespace UnityEngine
         }
 
         public static void LoadLevel(string name) => pendingLevel = name;
-        public static string LoadedLevel => level;
 
         static void DoLoad(string name)
         {

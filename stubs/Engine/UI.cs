@@ -213,7 +213,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public long responseCode { get; private set; }
 
         internal UnityWebRequest(string url, HttpMethod method, HttpContent content)
         {
@@ -239,15 +238,13 @@ namespace UnityEngine.Networking
                 if (!url.Contains("://") || url.StartsWith("file://"))
                 {
                     var path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
-                    if (!File.Exists(path)) { isHttpError = true; error = "HTTP/1.1 404 Not Found"; responseCode = 404; return; }
+                    if (!File.Exists(path)) { isHttpError = true; error = "HTTP/1.1 404 Not Found"; return; }
                     downloadHandler.data = File.ReadAllBytes(path);
-                    responseCode = 200;
                     return;
                 }
                 using var response = await client.SendAsync(new HttpRequestMessage(method, url) { Content = content });
-                responseCode = (long)response.StatusCode;
                 downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
-                if (!response.IsSuccessStatusCode) { isHttpError = true; error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase; }
+                if (!response.IsSuccessStatusCode) { isHttpError = true; error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase; }
             }
             catch (Exception e)
             {
